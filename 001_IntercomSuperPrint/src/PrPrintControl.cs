@@ -472,15 +472,15 @@ namespace Intercom.SuperPrint
                 {
                     if (PrCommon.GetPrinterAbility(this.m_data.PrinterName).CanDuplexPrint)
                     {
-                        if ((this.m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.None) ||
-                            (this.m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.None) ||
-                            (this.m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.None) ||
-                            (this.m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.None))
+                        if ((this.m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.disable) ||
+                            (this.m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.disable) ||
+                            (this.m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.disable) ||
+                            (this.m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.disable))
                         {
-                            this.m_printSetting.LandscapeLongSideReverseMode = PrPrinterSettings.DuplexMode.ReverseOrderMethod;
-                            this.m_printSetting.LandscapeShortSideReverseMode = PrPrinterSettings.DuplexMode.ReverseOrderMethod;
-                            this.m_printSetting.PortraitLongSideReverseMode = PrPrinterSettings.DuplexMode.ReverseOrderMethod;
-                            this.m_printSetting.PortraitShortSideReverseMode = PrPrinterSettings.DuplexMode.ReverseOrderMethod;
+                            this.m_printSetting.LandscapeLongSideReverseMode = PrPrinterSettings.DuplexMode.normal;
+                            this.m_printSetting.LandscapeShortSideReverseMode = PrPrinterSettings.DuplexMode.normal;
+                            this.m_printSetting.PortraitLongSideReverseMode = PrPrinterSettings.DuplexMode.normal;
+                            this.m_printSetting.PortraitShortSideReverseMode = PrPrinterSettings.DuplexMode.normal;
 
                             // プリンタ固有の印刷設定ファイルを作成
                             PrSettingsParser.Save(this.m_printSetting, this.m_data.PrinterName);
@@ -644,18 +644,18 @@ namespace Intercom.SuperPrint
                             {
                                 if (m_data.Landscape)
                                 {
-                                    if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.None)
+                                    if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.disable)
                                     {
                                         pd.PrinterSettings.Duplex = Duplex.Simplex;
                                     }
-                                    else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.ReverseOrderMethod)
+                                    else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.normal)
                                     {
-                                        // ReverseOrderMethod and PrinterReverseMethod pick
+                                        // normal and reverse pick
                                         // opposite Duplex values for the same default flag;
                                         // swapping them swaps long-edge and short-edge flipping.
                                         pd.PrinterSettings.Duplex = (bolVShortDefault == false ? Duplex.Vertical : Duplex.Horizontal);
                                     }
-                                    else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.PrinterReverseMethod)
+                                    else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.reverse)
                                     {
                                         pd.PrinterSettings.Duplex = (bolVShortDefault == false ? Duplex.Horizontal : Duplex.Vertical);
                                     }
@@ -663,15 +663,15 @@ namespace Intercom.SuperPrint
                                 else
                                 {
                                     Debug.WriteLine("(処理) pd.PrinterSettings.Duplex  の値：" + pd.PrinterSettings.Duplex);
-                                    if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.None)
+                                    if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.disable)
                                     {
                                         pd.PrinterSettings.Duplex = Duplex.Simplex;
                                     }
-                                    else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.ReverseOrderMethod)
+                                    else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.normal)
                                     {
                                         pd.PrinterSettings.Duplex = (bolHShortDefault == false ? Duplex.Vertical : Duplex.Horizontal);
                                     }
-                                    else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.PrinterReverseMethod)
+                                    else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.reverse)
                                     {
                                         pd.PrinterSettings.Duplex = (bolHShortDefault == false ? Duplex.Horizontal : Duplex.Vertical);
                                     }
@@ -684,17 +684,17 @@ namespace Intercom.SuperPrint
                                 {
                                     if (this.m_data.UserPrinterSetting.IsBindLongSide)
                                     {
-                                        if (m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.None)
+                                        if (m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.disable)
                                         {
                                             Debug.WriteLine("外とじ,HL,PL = None");
                                             pd.PrinterSettings.Duplex = Duplex.Simplex;
                                         }
-                                        else if (m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.ReverseOrderMethod)
+                                        else if (m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.normal)
                                         {
                                             Debug.WriteLine("外とじ,HL,LPG = ReverseOrderMethod");
                                             pd.PrinterSettings.Duplex = (bolHLongDefault == false ? Duplex.Vertical : Duplex.Horizontal);
                                         }
-                                        else if (m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.PrinterReverseMethod)
+                                        else if (m_printSetting.LandscapeLongSideReverseMode == PrPrinterSettings.DuplexMode.reverse)
                                         {
                                             Debug.WriteLine("外とじ,HL,PL = PrinterReverseMethod");
                                             pd.PrinterSettings.Duplex = (bolHLongDefault == false ? Duplex.Horizontal : Duplex.Vertical);
@@ -702,16 +702,16 @@ namespace Intercom.SuperPrint
                                     }
                                     else
                                     {
-                                        if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.None)
+                                        if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.disable)
                                         {
                                             Debug.WriteLine("HS-PS, None");
                                             pd.PrinterSettings.Duplex = Duplex.Simplex;
                                         }
-                                        else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.ReverseOrderMethod)
+                                        else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.normal)
                                         {
                                             pd.PrinterSettings.Duplex = (bolHShortDefault == false ? Duplex.Vertical : Duplex.Horizontal);
                                         }
-                                        else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.PrinterReverseMethod)
+                                        else if (m_printSetting.LandscapeShortSideReverseMode == PrPrinterSettings.DuplexMode.reverse)
                                         {
                                             pd.PrinterSettings.Duplex = (bolHShortDefault == false ? Duplex.Horizontal : Duplex.Vertical);
                                         }
@@ -721,30 +721,30 @@ namespace Intercom.SuperPrint
                                 {
                                     if (this.m_data.UserPrinterSetting.IsBindLongSide)
                                     {
-                                        if (m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.None)
+                                        if (m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.disable)
                                         {
                                             pd.PrinterSettings.Duplex = Duplex.Simplex;
                                         }
-                                        else if (m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.ReverseOrderMethod)
+                                        else if (m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.normal)
                                         {
                                             pd.PrinterSettings.Duplex = (bolVLongDefault == false ? Duplex.Vertical : Duplex.Horizontal);
                                         }
-                                        else if (m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.PrinterReverseMethod)
+                                        else if (m_printSetting.PortraitLongSideReverseMode == PrPrinterSettings.DuplexMode.reverse)
                                         {
                                             pd.PrinterSettings.Duplex = (bolVLongDefault == false ? Duplex.Horizontal : Duplex.Vertical);
                                         }
                                     }
                                     else
                                     {
-                                        if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.None)
+                                        if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.disable)
                                         {
                                             pd.PrinterSettings.Duplex = Duplex.Simplex;
                                         }
-                                        else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.ReverseOrderMethod)
+                                        else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.normal)
                                         {
                                             pd.PrinterSettings.Duplex = (bolVShortDefault == false ? Duplex.Vertical : Duplex.Horizontal);
                                         }
-                                        else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.PrinterReverseMethod)
+                                        else if (m_printSetting.PortraitShortSideReverseMode == PrPrinterSettings.DuplexMode.reverse)
                                         {
                                             pd.PrinterSettings.Duplex = (bolVShortDefault == false ? Duplex.Horizontal : Duplex.Vertical);
                                         }

@@ -68,7 +68,7 @@ namespace Intercom.SuperPrint
 
             // Pixel units need a nonzero DPI for every mm or inch conversion done later, so a zero
             // DPI is rejected here and not left to produce wrong sizes.
-            if( m_unitType == PrUnitType.unittype_Pixel )
+            if( m_unitType == PrUnitType.Pixel )
             {
                 if( m_dpiX == 0 || m_dpiY == 0 )
                 {
@@ -79,7 +79,7 @@ namespace Intercom.SuperPrint
                 }
             }
             // unittype_none cannot be converted, so construction fails early with a logged error.
-            if( m_unitType == PrUnitType.unittype_none )
+            if( m_unitType == PrUnitType.Unknown )
             {
                 string strErrorMessage = "印刷制御データコントロールモジュール（PrPrintDataProc）が" +
                                          "、不明な単位で作成されようとしました。";

@@ -135,7 +135,7 @@ namespace Intercom.SuperPrint
                 if (m_deletelog == true)
                 {
                     // EMFｷｬｯｼｭﾌｫﾙﾀﾞ
-                    string tempfolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MediaNavi\PrintExpert\EMF";
+                    string tempfolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\EMF";
                     DeleteFolder(tempfolder);
 
                     // 監視フォルダ
@@ -146,12 +146,12 @@ namespace Intercom.SuperPrint
                     OutputLog(string.Format("DeleteEmfFileAndFolder(\"{0}\") - Success", shaerdEmfBuilder.ToString()));
 
                     // Temporaryフォルダ
-                    string tempfolder2 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MediaNavi\PrintExpert\Temporary";
+                    string tempfolder2 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\Temporary";
                     DeleteFolder(tempfolder2);
                     OutputLog(string.Format("DeleteFolder(\"{0}\") - Success", tempfolder2));
 
                     // Usersフォルダ
-                    string tempfolder3 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MediaNavi\PrintExpert\Users";
+                    string tempfolder3 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\Users";
                     DeleteFolder(tempfolder3);
                     OutputLog(string.Format("DeleteFolder(\"{0}\") - Success", tempfolder3));
 
@@ -520,7 +520,7 @@ namespace Intercom.SuperPrint
         /// ベースフォルダー
         /// </summary>
         /// <returns>
-        /// %PROGRAMDATA%\MediaNavi\PrintExpert
+        /// %PROGRAMDATA%\MelvoFen\PrintExpert
         /// Windows XP : Documents and Settings\All Users\Application Data\MelvoFen\PrintExpert
         /// Windows 7 : ProgramData\MelvoFen\PrintExpert
         /// </returns>
@@ -529,7 +529,7 @@ namespace Intercom.SuperPrint
             get
             {
                 string dir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-                dir = dir + @"\MediaNavi\PrintExpert";
+                dir = dir + @"\MelvoFen\PrintExpert";
                 return dir;
             }
         }
@@ -553,7 +553,7 @@ namespace Intercom.SuperPrint
         /// ユーザーフォルダー
         /// </summary>
         /// <returns>
-        /// %PROGRAMDATA%\MediaNavi\PrintExpert\Users\{UserAccountNameForPath}
+        /// %PROGRAMDATA%\MelvoFen\PrintExpert\Users\{UserAccountNameForPath}
         /// Windows XP : Documents and Settings\All Users\Application Data\MelvoFen\PrintExpert\Users\{UserAccountNameForPath}
         /// Windows 7 : ProgramData\MelvoFen\PrintExpert\Users\{UserAccountNameForPath}
         /// </returns>
@@ -569,7 +569,7 @@ namespace Intercom.SuperPrint
         /// 一時フォルダー
         /// </summary>
         /// <returns>
-        /// %PROGRAMDATA%\MediaNavi\PrintExpert\Temporary
+        /// %PROGRAMDATA%\MelvoFen\PrintExpert\Temporary
         /// Windows XP : Documents and Settings\All Users\Application Data\MelvoFen\PrintExpert\Temporary
         /// Windows 7 : ProgramData\MelvoFen\PrintExpert\Temporary
         /// </returns>
