@@ -123,7 +123,7 @@ static char *trim(char *s)
 }
 
 /* Finds key in section of file; returns a malloc'd value or NULL. */
-static char *ini_find(const char *file, const char *section, const char *key)
+char *stub_ini_find(const char *file, const char *section, const char *key)
 {
     FILE *f = fopen(file, "r");
     char line[4096], *result = NULL;
@@ -162,7 +162,7 @@ uint32_t GetPrivateProfileString(const uint16_t *app, const uint16_t *key, const
     char *a = stub_utf8(app), *k = stub_utf8(key), *p = unix_path(file), *v = NULL, *d;
     uint32_t n;
     if (a && k && p)
-        v = ini_find(p, a, k);
+        v = stub_ini_find(p, a, k);
     d = stub_utf8(def);
     n = stub_utf16(v ? v : (d ? trim(d) : ""), buf, size);
     free(a);
@@ -178,7 +178,7 @@ uint32_t GetPrivateProfileInt(const uint16_t *app, const uint16_t *key, int32_t 
     char *a = stub_utf8(app), *k = stub_utf8(key), *p = unix_path(file), *v = NULL;
     int32_t r = def;
     if (a && k && p)
-        v = ini_find(p, a, k);
+        v = stub_ini_find(p, a, k);
     if (v)
         r = (int32_t)strtol(v, NULL, 10);
     free(a);
@@ -190,7 +190,7 @@ uint32_t GetPrivateProfileInt(const uint16_t *app, const uint16_t *key, int32_t 
 
 /* Rewrites file with key set to value (value NULL removes the key, key NULL
  * removes the section). */
-static int ini_write(const char *file, const char *section, const char *key, const char *value)
+int stub_ini_write(const char *file, const char *section, const char *key, const char *value)
 {
     FILE *f = fopen(file, "r"), *out;
     char *text = NULL, line[4096], tmp[4096];
@@ -275,7 +275,7 @@ uint32_t WritePrivateProfileString(const uint16_t *app, const uint16_t *key, con
     char *a = stub_utf8(app), *k = stub_utf8(key), *v = stub_utf8(str), *p = unix_path(file);
     uint32_t r = 0;
     if (a && p)
-        r = (uint32_t)ini_write(p, a, k, v);
+        r = (uint32_t)stub_ini_write(p, a, k, v);
     free(a);
     free(k);
     free(v);

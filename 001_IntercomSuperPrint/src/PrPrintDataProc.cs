@@ -78,7 +78,7 @@ namespace Intercom.SuperPrint
                     throw ( new System.Exception( strErrorMessage ) );
                 }
             }
-            // unittype_none cannot be converted, so construction fails early with a logged error.
+            // Unknown cannot be converted, so construction fails early with a logged error.
             if( m_unitType == PrUnitType.Unknown )
             {
                 string strErrorMessage = "印刷制御データコントロールモジュール（PrPrintDataProc）が" +

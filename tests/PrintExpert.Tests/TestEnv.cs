@@ -12,11 +12,13 @@ static class TestEnv
     public static readonly string Root = Path.Combine(Path.GetTempPath(), "printexpert-tests");
     public static readonly string EventLogFolder = Path.Combine(Root, "eventlog");
     public static readonly string Repo = FindRepo();
+    public static readonly string IsdkIni = Path.Combine(Root, "isdk.ini");
     public static string AgentIni { get { return Path.Combine(PrPath.BaseFolder, "AgentSetting.ini"); } }
 
     static TestEnv()
     {
         Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogFolder);
+        Environment.SetEnvironmentVariable("ISDK_SETTINGS", IsdkIni);
     }
 
     static string FindRepo()
@@ -39,9 +41,27 @@ static class TestEnv
 
     public static string Ini(string key, string file)
     {
+        return Ini("SystemSetting", key, file);
+    }
+
+    public static string Ini(string section, string key, string file)
+    {
         var sb = new System.Text.StringBuilder(1024);
-        PrAPI.GetPrivateProfileString("SystemSetting", key, "", sb, (uint)sb.Capacity, file);
+        PrAPI.GetPrivateProfileString(section, key, "", sb, (uint)sb.Capacity, file);
         return sb.ToString();
+    }
+
+    /// <summary>A minimal EMF page (header and end record) whose bounds are left, top, right, bottom.</summary>
+    public static string Emf(string path, int left, int top, int right, int bottom)
+    {
+        using (var w = new BinaryWriter(File.Create(path)))
+        {
+            foreach (int v in new[] { 1, 88, left, top, right, bottom, 0, 0, (right - left) * 26, (bottom - top) * 26, 0x464D4520, 0x10000, 108, 2, 1, 0, 0, 0, 1024, 768, 271, 203, 14, 20, 0, 16, 20 })
+            {
+                w.Write(v);
+            }
+        }
+        return path;
     }
 
     public static string NewFolder(string name)
