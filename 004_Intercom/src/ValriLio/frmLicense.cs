@@ -92,7 +92,7 @@ namespace ValriLio
                 Intercom.SuperPrint.Settings.PerMachine.RegistrationNo = seriIdMax;
 
                 // 登録
-                nResult = Intercom.SuperPrint.Common.GetRegisteredStatus(ref regDetail);
+                nResult = Intercom.SuperPrint.Common.GetRegisteredStatus(out regDetail);
                 // Only "reject" and "warning" count as failure; any other status, including
                 // "nouser", keeps the key accepted.
                 if (nResult == "reject" || nResult == "warning")
