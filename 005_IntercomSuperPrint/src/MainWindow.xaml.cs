@@ -15,9 +15,7 @@ using SWI = System.Windows.Input;
 using System.Windows.Shapes;
 
 using System.Windows.Interop;
-using PrCommon;
 using PrControlsLibrary;
-using PrFormsLibrary;
 using Microsoft.Win32;
 using System.Windows.Forms.Integration;
 using System.IO.Compression;
@@ -708,7 +706,7 @@ namespace Intercom.SuperPrint
             if (ret != UpdateResult.Invalid && Common.IsTrialMode() == false)
             {
                 var errMsg = "";
-                var registeredMsg = Common.GetRegisteredStatus(ref errMsg);
+                var registeredMsg = Common.GetRegisteredStatus(out errMsg);
                 if (registeredMsg == "nouser")
                 {
                     var msg = "この製品のユーザー登録が行なわれていません。ユーザー登録サイトにアクセスし、この製品のユーザー登録を行なってください。";

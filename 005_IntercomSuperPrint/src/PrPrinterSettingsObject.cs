@@ -31,12 +31,12 @@ namespace Intercom.SuperPrint {
 			try {
 				// プリンター設定リストのデータ
 				PSPrinterSettingsProperty = DependencyProperty.Register ("PSPrinterSettings", typeof (PrPrinterSettings), typeof (PrPrinterSettingsObject), new PropertyMetadata (null, new PropertyChangedCallback (OnPSPrinterSettingsChanged)));
-				// Every reverse mode starts as DuplexMode.Normal until a PrPrinterSettings is
+				// Every reverse mode starts as DuplexMode.normal until a PrPrinterSettings is
 				// assigned.
-				PSPortraitLongSideReverseModeProperty = DependencyProperty.Register ("PSPortraitLongSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.Normal, new PropertyChangedCallback (OnPSPortraitLongSideReverseModeChanged)));
-				PSPortraitShortSideReverseModeProperty = DependencyProperty.Register ("PSPortraitShortSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.Normal, new PropertyChangedCallback (OnPSPortraitShortSideReverseModeChanged)));
-				PSLandscapeLongSideReverseModeProperty = DependencyProperty.Register ("PSLandscapeLongSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.Normal, new PropertyChangedCallback (OnPSLandscapeLongSideReverseModeChanged)));
-				PSLandscapeShortSideReverseModeProperty = DependencyProperty.Register ("PSLandscapeShortSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.Normal, new PropertyChangedCallback (OnPSLandscapeShortSideReverseModeChanged)));
+				PSPortraitLongSideReverseModeProperty = DependencyProperty.Register ("PSPortraitLongSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.normal, new PropertyChangedCallback (OnPSPortraitLongSideReverseModeChanged)));
+				PSPortraitShortSideReverseModeProperty = DependencyProperty.Register ("PSPortraitShortSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.normal, new PropertyChangedCallback (OnPSPortraitShortSideReverseModeChanged)));
+				PSLandscapeLongSideReverseModeProperty = DependencyProperty.Register ("PSLandscapeLongSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.normal, new PropertyChangedCallback (OnPSLandscapeLongSideReverseModeChanged)));
+				PSLandscapeShortSideReverseModeProperty = DependencyProperty.Register ("PSLandscapeShortSideReverseMode", typeof (PrPrinterSettings.DuplexMode), typeof (PrPrinterSettingsObject), new PropertyMetadata (PrPrinterSettings.DuplexMode.normal, new PropertyChangedCallback (OnPSLandscapeShortSideReverseModeChanged)));
 				// Unlike the per-user object, scaling defaults to off here. The rate default of 25
 				// and the method default of 0 are the same.
 				PSEconomizeEnabledProperty = DependencyProperty.Register ("PSEconomizeEnabled", typeof (Boolean), typeof (PrPrinterSettingsObject), new PropertyMetadata (false, new PropertyChangedCallback (OnPSEconomizeEnabledChanged)));

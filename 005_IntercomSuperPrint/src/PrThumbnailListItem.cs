@@ -135,5 +135,13 @@ namespace Intercom.SuperPrint
             get { return this.GetValue(ThumbnailImageProperty) as System.Windows.Media.Imaging.BitmapSource; }
             set { this.SetValue(ThumbnailImageProperty, value); }
         }
+
+        /// <summary>
+        /// 印刷対象かどうか（EmfFile.IsPrint）
+        /// </summary>
+        public bool IsPrint
+        {
+            get { return this.EmfFile.IsPrint; }
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace Intercom.SuperPrint
 			{
 				PrIS3Library.ErrorCode eErrorCode = PrIS3Library.ISCI_LoadEmbededInfo(hEmf);
 
-				if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+				if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 				{
 					StringBuilder strProperty = new StringBuilder(1024);
 					int nSize = 1024;
@@ -43,7 +43,7 @@ namespace Intercom.SuperPrint
 					// DocumentNameの読み込み
 					eErrorCode = PrIS3Library.ISCI_GetEmbededString(1002, strProperty, ref nSize);
 
-					if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+					if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 					{
 						// Document names from several EMFs are joined with ";". The first name
 						// gets no leading separator, so "a" then "b" gives "a;b".
@@ -63,7 +63,7 @@ namespace Intercom.SuperPrint
 						nSize = 1024;
 						eErrorCode = PrIS3Library.ISCI_GetEmbededString(1001, strProperty, ref nSize);
 
-						if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+						if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 						{
 							string strPrinterName = strProperty.ToString();
 
@@ -81,9 +81,9 @@ namespace Intercom.SuperPrint
 						}
 
 						// 部数の読み込み
-						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(1, ref nValue);
+						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(1, out nValue);
 
-						if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+						if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 						{
 							numPrintCount.Value = nValue;
 						}
@@ -93,7 +93,7 @@ namespace Intercom.SuperPrint
 						}
 
 						// 丁合いの読み込み
-						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(2, ref nValue);
+						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(2, out nValue);
 
 						bool bolCollate = true;
 						try {
@@ -104,7 +104,7 @@ namespace Intercom.SuperPrint
 						catch {
 						}
 
-						if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+						if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 						{
 							// An embedded value of 0 means page-unit output. Any nonzero value
 							// means part-unit (collated) output.
@@ -121,7 +121,7 @@ namespace Intercom.SuperPrint
 						m_UserSettings.Collate = !mnuPageUnit.IsCheckable;
 
 						// 節約設定の読み込み
-						if (PrIS3Library.IsIS3Applicable(m_UserSettings.PrinterName) && PrIS3Library.ISCI_GetEmbededLong(4, ref nValue) == PrIS3Library.ErrorCode.ERR_SUCCESS)
+						if (PrIS3Library.IsIS3Applicable(m_UserSettings.PrinterName) && PrIS3Library.ISCI_GetEmbededLong(4, out nValue) == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 						{
 							SaveEnabled = (nValue != 0);
 						}
@@ -131,9 +131,9 @@ namespace Intercom.SuperPrint
 						}
 
 						// 節約率の読み込み
-						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(5, ref nValue);
+						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(5, out nValue);
 
-						if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+						if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 						{
 							SaveRate = nValue;
 						}
@@ -143,9 +143,9 @@ namespace Intercom.SuperPrint
 						}
 
 						// 操作の読み込み
-						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(3, ref nValue);
+						eErrorCode = PrIS3Library.ISCI_GetEmbededLong(3, out nValue);
 
-						if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+						if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 						{
 							// An embedded operation value of 0 means color and any other value
 							// means monochrome.
@@ -848,13 +848,15 @@ namespace Intercom.SuperPrint
 			bool bolIsUIThread = (System.Windows.Application.Current != null && System.Windows.Application.Current.Dispatcher.CheckAccess());
 
 			PrThumbnailListItemCollection _colThumbnails = null;
-			// Placeholder paper values are set before the first EMF is measured, and are replaced
-			// only when paper selection is requested.
+			// The thumbnail cell is a fixed 72 x 102 custom paper; the printing paper is chosen
+			// in the window, from the first page.
 			_data.PaperSizeInf.RawKind = 0;
 			_data.PaperSizeInf.Width = 72;
 			_data.PaperSizeInf.Height = 102;
 
 			PrPrintDataProc prt = new PrPrintDataProc(_data, PrUnitType.Inch);
+			float sngDpiX = PrDeviceHelper.GetDpi(PrDpiOrientation.Horizontal);
+			float sngDpiY = PrDeviceHelper.GetDpi(PrDpiOrientation.Vertical);
 
 			// m_colThumbnails ロック済みの状態でロック待ちの処理を行うのを避けるため、
 			// lock を使用し、m_colThumbnails 取得処理を排他している。
@@ -865,10 +867,7 @@ namespace Intercom.SuperPrint
 				// プリントコントロールを更新（UI スレッド用）
 				Action _act = () =>
 				{
-					#region サムネイルをクリア
-					// サムネイルをクリア
-					lstThumbnail.Items.Clear();
-					#endregion
+					_colThumbnails = lstThumbnail.DataContext as PrThumbnailListItemCollection;
 
 					#region 印刷用紙を調べて登録
 					// 一番目に印刷する EMF を調べ、用紙サイズならば用紙登録
@@ -876,14 +875,14 @@ namespace Intercom.SuperPrint
 
 					if (!string.IsNullOrEmpty(strFirstEmfPath))
 					{
-						if (_bolNeedSelectPaper)
+						// Only the first page of the document selects the paper, so a paper the
+						// user picked later is kept.
+						if (_bolNeedSelectPaper && _colThumbnails != null && _colThumbnails.Count == 0)
 						{
-							_data.PaperSizeInf = SuperPrintViewerCommon.GetEmfSize(strFirstEmfPath);
+							SelectEmfPaper(strFirstEmfPath);
 						}
 					}
 					#endregion
-
-					_colThumbnails = lstThumbnail.Items;
 				};
 
 				if (bolIsUIThread)
@@ -897,111 +896,56 @@ namespace Intercom.SuperPrint
 
 				if (_colThumbnails != null)
 				{
-					#region 新規作成の場合、サムネイルが無いときは作成する
-					Action _newThumbAct = null;
-					#endregion
 					#region サムネイルの追加
+					// One thumbnail per page, appended in the order of EmfFiles.
 					for (int i = 0; i < _data.EmfFiles.Count; i++)
 					{
+						PrPrintControlEmfFile emf = _data.EmfFiles[i];
+						Action _act2 = null;
 						// サムネイルの追加（UI スレッド用）
-						if (_data.EmfFiles[i].path != null)
+						if (emf.path != null)
 						{
-							#region 既存サムネイル
-							bool bolNotExist = false;
-							Action _act1 = () =>
+							// 印刷データーの EMF 画像
+							var rect = prt.GetEmfThumbnailRectangle(i);
+
+							_act2 = () =>
 							{
-								#region 既存サムネイル
-								PrThumbnailListItem _item = null;
-								foreach (PrThumbnailListItem item in _colThumbnails)
+								// リストに追加
+								_colThumbnails.Add(new PrThumbnailListItem()
 								{
-									// Thumbnails are matched by PrintDataIndex, so existing items
-									// are kept and only missing indices are added.
-									if (item.PrintDataIndex == i)
-									{
-										_item = item;
-										break;
-									}
-								}
-								// リストの更新判定用フラグ
-								bolNotExist = (_item == null);
-								#endregion
+									EmfFile = new PrPrintControlEmfFileForWindow() { PrintControlEmfFile = emf },
+									ThumbnailWidth = rect.Width,
+									ThumbnailHeight = rect.Height,
+									ThumbnailImage = SuperPrintViewerCommon.LoadEmf2BitmapSource(emf.path, rect.Width, rect.Height, sngDpiX, sngDpiY, emf.angle)
+								});
 							};
-
-							if (bolIsUIThread)
-							{
-								_act1();
-							}
-							else
-							{
-								this.Dispatcher.Invoke(_act1);
-							}
-
-							#region リストの更新
-							if (bolNotExist)
-							{
-								// 印刷データーの EMF 画像
-								var rect = prt.GetEmfThumbnailRectangle(i);
-								SuperPrintViewerCommon.GetEmfSize(_data.EmfFiles[i].path);
-
-								Action _act2 = () =>
-								{
-									// リストに追加
-									_colThumbnails.Add(new PrThumbnailListItem()
-									{
-										PrintDataIndex = i,
-										ImageSource = rect
-									});
-								};
-
-								if (bolIsUIThread)
-								{
-									_act2();
-								}
-								else
-								{
-									this.Dispatcher.Invoke(_act2);
-								}
-							}
-							#endregion
-							#endregion
 						}
 						else {
 							#region 新規作成の場合、サムネイルが無いときは作成する
-							// An entry with a null path causes the whole thumbnail list to be
-							// cleared and rebuilt for every index.
-							if (_newThumbAct == null)
+							// A page without an EMF file is shown as an inserted blank page.
+							_act2 = () =>
 							{
-								_newThumbAct = () =>
-								{
-									lstThumbnail.Items.Clear();
-									// 示用のサムネイルを作成する（新規作成）
-									for (int j = 0; j < _data.EmfFiles.Count; j++)
-									{
-										PrThumbnailListItem item = new PrThumbnailListItem()
-										{
-											PrintDataIndex = j,
-											ImageSource = prt.GetEmfThumbnailRectangle(j)
-										};
-										_colThumbnails.Add(item);
-									}
-								};
-							}
-
-							if (bolIsUIThread)
-							{
-								_newThumbAct();
-							}
-							else
-							{
-								this.Dispatcher.Invoke(_newThumbAct);
-							}
+								_colThumbnails.Add(CreateBlankThumbnailItem());
+							};
 							#endregion
+						}
+
+						if (bolIsUIThread)
+						{
+							_act2();
+						}
+						else
+						{
+							this.Dispatcher.Invoke(_act2);
 						}
 
 						if (_colThumbnails.Count == 1)
 						{
+							// The first page of the document decides its orientation, as for an
+							// inserted blank page.
 							Action _act3 = () =>
 							{
+								Landscape = IsLandscape(_colThumbnails[0].ThumbnailWidth, _colThumbnails[0].ThumbnailHeight);
 							};
 
 							if (bolIsUIThread)
@@ -1031,6 +975,15 @@ namespace Intercom.SuperPrint
 					{
 					}
 				};
+
+				if (bolIsUIThread)
+				{
+					_act();
+				}
+				else
+				{
+					this.Dispatcher.Invoke(_act);
+				}
 				#endregion
 			}
 
@@ -1052,6 +1005,31 @@ namespace Intercom.SuperPrint
 		}
 
 		/// <summary>
+		/// EMF ファイルのページの大きさ（1/100 インチ）に合う用紙を、向きを問わずに選択する
+		/// </summary>
+		private void SelectEmfPaper(string _strEmfPath)
+		{
+			// GetEmfSize gives pixels of the recording device; its resolution turns them into
+			// hundredths of an inch, the unit of PaperSize.
+			System.Drawing.Size sizeEmf = SuperPrintViewerCommon.GetEmfSize(_strEmfPath);
+			System.Drawing.Imaging.MetafileHeader header = System.Drawing.Imaging.Metafile.GetMetafileHeader(_strEmfPath);
+			int intWidth = (int)(sizeEmf.Width * 100 / header.DpiX);
+			int intHeight = (int)(sizeEmf.Height * 100 / header.DpiY);
+
+			foreach (PrSizeListItem item in m_colSizes)
+			{
+				PaperSize ps = item.SizePaperSizeInf;
+				// 1/10 インチ以内の差は同じ用紙とみなす
+				if ((Math.Abs(ps.Width - intWidth) <= 10 && Math.Abs(ps.Height - intHeight) <= 10) ||
+					(Math.Abs(ps.Width - intHeight) <= 10 && Math.Abs(ps.Height - intWidth) <= 10))
+				{
+					SelectPaper(ps.RawKind);
+					break;
+				}
+			}
+		}
+
+		/// <summary>
 		/// アクセスレベル取得
 		/// </summary>
 		private void LoadAccessLevel()
@@ -1059,9 +1037,9 @@ namespace Intercom.SuperPrint
 			try
 			{
 				int nAccessLevel = 0;
-				PrIS3Library.ErrorCode eErrorCode = PrIS3Library.ISCI_GetAccessLevel(ref nAccessLevel);
+				PrIS3Library.ErrorCode eErrorCode = PrIS3Library.ISCI_GetAccessLevel(out nAccessLevel);
 
-				if (eErrorCode == PrIS3Library.ErrorCode.ERR_SUCCESS)
+				if (eErrorCode == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
 				{
 					AccessLevel = nAccessLevel;
 				}

@@ -325,7 +325,7 @@ namespace Intercom.SuperPrint
                     string _strBaseExt = Path.GetExtension(_strFilePath);
                     ImageFormat _format = GetImageFormat(_strFilePath);
 
-                    PrDrawPreview _preview = new PrDrawPreview(_data, PrUnitType.DT_PIXELS, false);
+                    PrDrawPreview _preview = new PrDrawPreview(_data, PrUnitType.Pixel, false);
                     _preview.FillWhite = true;
 
                     // For a landscape layout the longer side becomes the width. RawKind 0 marks
@@ -604,7 +604,7 @@ namespace Intercom.SuperPrint
                     string _strBaseExt = Path.GetExtension(_strFilePath);
                     ImageFormat _format = GetImageFormat(_strFilePath);
 
-                    PrDrawPreview _preview = new PrDrawPreview(_data, PrUnitType.DT_PIXELS, false);
+                    PrDrawPreview _preview = new PrDrawPreview(_data, PrUnitType.Pixel, false);
                     _preview.FillWhite = true;
 
                     if (_bolIsPreviewLandscape)

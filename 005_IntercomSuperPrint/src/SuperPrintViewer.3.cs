@@ -10,8 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using Intercom.Collections;
-using PrFormsLibrary.Helper;
 
 namespace Intercom.SuperPrint
 {
@@ -662,7 +660,7 @@ namespace Intercom.SuperPrint
 
                 // On a print error the dialog is closed before the message box, so the message is
                 // not hidden behind it.
-                if (_ePrintResultCode == PrPrintControl.PrintResultCode.Error)
+                if (_ePrintResultCode == PrPrintControl.PrintResultCode.Error_PrintPageFailed)
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
@@ -858,26 +856,21 @@ namespace Intercom.SuperPrint
                 {
                     try
                     {
-                        _data.HeaderLeft = HeaderLeft;
-                        _data.HeaderCenter = HeaderCenter;
-                        _data.HeaderRight = HeaderRight;
-
-                        _data.FooterLeft = FooterLeft;
-                        _data.FooterCenter = FooterCenter;
-                        _data.FooterRight = FooterRight;
-                        _data.UseWatermark = UseWatermark;
-                        _data.AlignAreaDivision = UserSettings.AlignAreaDivision;
-                        _data.AlignArea = UserSettings.AlignArea;
-                        _data.WatermarkExclusionHeader = UserSettings.WatermarkExclusionHeader;
-                        _data.WatermarkExclusionFooter = UserSettings.WatermarkExclusionFooter;
-                        _data.WatermarkTextAngle = UserSettings.WatermarkTextAngle;
-                        _data.WatermarkInterDivision = UserSettings.WatermarkInterDivision;
-                        // A vertical watermark interval of 0 is stored as 1.
-                        if (_data.WatermarkYInter.Equals(0))
-                            _data.WatermarkYInter = 1;
-                        _data.Watermarks = Watermarks;
-                        _data.UseSeal = UseSeal;
-                        _data.Seals = Seals;
+                        _data.PrinterName = m_UserSettings.PrinterName;
+                        _data.LayoutCount = LayoutCount;
+                        _data.BookletMode = BookletMode;
+                        _data.IsAlloc4Horizontal = IsAlloc4Horizontal;
+                        _data.Copies = (short)numPrintCount.Value;
+                        _data.Collate = mnuPartUnit.IsCheckable;
+                        _data.BorderLineFlag = IsEnabledBorderLine ? 1 : 0;
+                        _data.DuplexFlag = DuplexFlag;
+                        _data.UserPrinterSetting.ColorFlag = ColorFlag;
+                        _data.UserPrinterSetting.Enabled = SaveEnabled;
+                        _data.UserPrinterSetting.SaveRate = SaveRate;
+                        _data.UserPrinterSetting.SavingMethod = SavingMethod;
+                        _data.UserPrinterSetting.IsBindLongSide = IsBindLongSide;
+                        _data.UserPrinterSetting.DuplexFlag = DuplexFlag;
+                        _data.UserPrinterSetting.BookletMode = BookletMode;
 
                     }
                     catch (Exception e)
@@ -934,8 +927,8 @@ namespace Intercom.SuperPrint
                 _data.DuplexFlag = _data.UserPrinterSetting.DuplexFlag = (_data.DuplexFlag == false) ? false : bolPrinterAbilityDuplex;
             }
 
-            _data.DisplayDpiX = PrDeviceHelper.GetDpi(PrDpiOrientation.X);
-            _data.DisplayDpiY = PrDeviceHelper.GetDpi(PrDpiOrientation.Y);
+            _data.DisplayDpiX = PrDeviceHelper.GetDpi(PrDpiOrientation.Horizontal);
+            _data.DisplayDpiY = PrDeviceHelper.GetDpi(PrDpiOrientation.Vertical);
             _data.NeedHardMargin = _bolNeedHardMargin;
             PrCommon.OutputDebugStackTrace("各種情報反映完了");
             if (_bolNeedEmf)
@@ -956,52 +949,22 @@ namespace Intercom.SuperPrint
                 // as a failure.
                 if (_colThumbnails != null)
                 {
-                    float sngDpiX = PrDeviceHelper.GetDpi(PrDpiOrientation.X);
-                    float sngDpiY = PrDeviceHelper.GetDpi(PrDpiOrientation.Y);
                     // Each page is copied on the UI thread, because the thumbnail items belong to
                     // it. The order of the list is kept, so EmfFiles lines up index for index with
                     // the thumbnails.
                     for (int i = 0; i < _colThumbnails.Count; i++)
                     {
-                        PrEmfFile _emf = null;
+                        PrPrintControlEmfFile _emf = null;
                         actAction = new Action(() =>
                         {
                             try
                             {
-                                _emf = new PrEmfFile(_colThumbnails[i].EmfFile.EmfIndex, _colThumbnails[i].EmfFile.EmfPath);
-                                _emf.PageRangeIndex = _colThumbnails[i].EmfFile.PageRangeIndex;
-                                _emf.SealRect.Left = _colThumbnails[i].EmfFile.SealRect.Left;
-                                _emf.SealRect.Top = _colThumbnails[i].EmfFile.SealRect.Top;
-                                _emf.SealRect.Right = _colThumbnails[i].EmfFile.SealRect.Right;
-                                _emf.SealRect.Bottom = _colThumbnails[i].EmfFile.SealRect.Bottom;
-                                _emf.MacAddress = _colThumbnails[i].EmfFile.MacAddress;
-                                _emf.PageSizeUmHeight = _colThumbnails[i].EmfFile.PageSizeUmHeight;
-                                _emf.PageSizeUmWidth = _colThumbnails[i].EmfFile.PageSizeUmWidth;
-                                _emf.PrintCount = _colThumbnails[i].EmfFile.PrintCount;
-                                _emf.IsPrint = _colThumbnails[i].EmfFile.IsPrint;
-                                if (_bolNeedHeaderFooter_Watermark)
-                                {
-                                    _emf.HeaderFooterWaterMarkStamp.Left = _colThumbnails[i].EmfFile.HeaderFooterWaterMarkStamp.Left;
-                                    _emf.HeaderFooterWaterMarkStamp.Top = _colThumbnails[i].EmfFile.HeaderFooterWaterMarkStamp.Top;
-                                    _emf.HeaderFooterWaterMarkStamp.Right = _colThumbnails[i].EmfFile.HeaderFooterWaterMarkStamp.Right;
-                                    _emf.HeaderFooterWaterMarkStamp.Bottom = _colThumbnails[i].EmfFile.HeaderFooterWaterMarkStamp.Bottom;
-                                }
-                                // If the DPI is unknown (0), the original page size is used as is.
-                                // Otherwise the original size is scaled by 10000 / DPI. For
-                                // example, 960 at 96 DPI gives 100000.
-                                if (sngDpiX == 0 || sngDpiY == 0)
-                                {
-                                    _emf.Init(new PrPageSizeOrg(_colThumbnails[i].EmfFile.PageSizeOrgWidth, _colThumbnails[i].EmfFile.PageSizeOrgHeight));
-                                }
-                                else
-                                {
-                                    _emf.Init(100.0F, new PrPageSizeOrg(_colThumbnails[i].EmfFile.PageSizeOrgWidth * 100 * 100 / sngDpiX, _colThumbnails[i].EmfFile.PageSizeOrgHeight * 100 * 100 / sngDpiY));
-                                }
+                                _emf = _colThumbnails[i].EmfFile.PrintControlEmfFile.Clone();
                             }
                             catch (Exception e)
                             {
                                 _err = e;
-                                MlwLogger.Log("SuperPrintViewer : "+""+e.Message+""); 
+                                SuperPrintViewerCommon.OutEventLogMessage("e SuperPrintViewer : " + e.Message);
                             }
                         });
                         if (_bolIsMainThread)
@@ -1063,6 +1026,7 @@ namespace Intercom.SuperPrint
 
             //モノクロプレビューフラグを反映
             _data.UserPrinterSetting.ColorFlag = (new PrAgentSettings().MonochromePreviewFlag) ? _data.UserPrinterSetting.ColorFlag : true;
+            _data.LayoutLandscape = IsPreviewLandscape();
 
 
             return _data;
@@ -1070,6 +1034,23 @@ namespace Intercom.SuperPrint
 
         #endregion
         #region GetDrawEmfIndexes
+
+        /// <summary>
+        /// 全用紙の描画サムネイル インデックスをレイアウト順に返す。空白のセルは -1
+        /// （_bolNeedOutOfRange の場合はサムネイル数以降のインデックス）。
+        /// _bolFillSheet の場合は最後の用紙の不足分を空白で埋める。
+        /// </summary>
+        private List<int> GetAllDrawEmfPages(bool _bolAllPage, bool _bolFillSheet, bool _bolNeedOutOfRange)
+        {
+            List<int> lstRetEmfIndex = GetDrawEmfIndexes(_bolAllPage, _bolNeedOutOfRange);
+            int intBlank = 0;
+            while (_bolFillSheet && (lstRetEmfIndex.Count % LayoutCount) != 0)
+            {
+                lstRetEmfIndex.Add((_bolNeedOutOfRange) ? lstThumbnail.Items.Count + intBlank : -1);
+                intBlank++;
+            }
+            return lstRetEmfIndex;
+        }
 
         private List<int> GetDrawEmfIndexes(bool _bolAllPage)
         {

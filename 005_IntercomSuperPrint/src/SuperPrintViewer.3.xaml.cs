@@ -6,9 +6,6 @@ using System.Linq;
 using System.ComponentModel;
 using System.Printing;
 #region Intercom using
-using Intercom.Print;
-using Intercom.Print.Control;
-using Intercom.Print.Control.Data;
 #endregion
 
 namespace Intercom.SuperPrint

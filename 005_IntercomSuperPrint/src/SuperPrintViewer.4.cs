@@ -18,7 +18,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using PrCommon;
 
 namespace Intercom.SuperPrint
 {
@@ -210,7 +209,7 @@ namespace Intercom.SuperPrint
 			{
 				PrDrawPreview drawPreview = new PrDrawPreview(
 					_data,
-					PrUnitType.PIXEL,
+					PrUnitType.Pixel,
 					_bolIsReflectResolution);
 				drawPreview.FillWhite = _bolFillWhite;
 				int intStartEmfIdx = 0, printPageNum = -1;
@@ -281,7 +280,7 @@ namespace Intercom.SuperPrint
 			_data.PaperSizeInf.Height = (int)grdPreviewCanvas.Height;
 
 			// プレビュー用紙で印刷対象情報を作り直す。
-			PrDrawPreview drawPreview = new PrDrawPreview(_data, PrUnitType.PIXEL);
+			PrDrawPreview drawPreview = new PrDrawPreview(_data, PrUnitType.Pixel);
 			int intStartEmfIdx = 0;
 			int printPageNum = GetPrintPageNum(ref intStartEmfIdx);
 
@@ -345,8 +344,8 @@ namespace Intercom.SuperPrint
 								 = this.GetEmfAreaRect(pcd.Clone(), 0, -1, false);
 							// Any layout area under 10 mm on either side cannot be previewed. The
 							// previous area values are restored and the preview is drawn again.
-							if (PrUnitConverter.pixel2mm(rectEmfArea.Width, pcd.DisplayDpiX) < 10 ||
-								 PrUnitConverter.pixel2mm(rectEmfArea.Height, pcd.DisplayDpiY) < 10)
+							if (PrCommon.PrUnitConverter.pixel2mm(rectEmfArea.Width, pcd.DisplayDpiX) < 10 ||
+								 PrCommon.PrUnitConverter.pixel2mm(rectEmfArea.Height, pcd.DisplayDpiY) < 10)
 							{
 								MessageBox.Show(
 									this,
@@ -468,7 +467,7 @@ namespace Intercom.SuperPrint
 			catch (Exception ex)
 			{
 				string strErrMsg = "印刷データの回転中にエラーが発生しました。\r\n" + ex.Message;
-				PrCommon.PrCommon.EventLog_OutputLogMessage("e " + strErrMsg);
+				PrCommon.EventLog_OutputLogMessage("e " + strErrMsg);
 				MessageBox.Show(
 					this,
 					strErrMsg,
@@ -508,7 +507,7 @@ namespace Intercom.SuperPrint
 											_data.PaperSizeInf.PaperName,
 											(int)grdPreviewCanvas.Width,
 											(int)grdPreviewCanvas.Height);
-			PrPrintDataProc pdp = new PrPrintDataProc(_data, PrUnitType.PIXEL, false);
+			PrPrintDataProc pdp = new PrPrintDataProc(_data, PrUnitType.Pixel, false);
 			PointF ptMousePos = new PointF((float)_ptMousePos.X, (float)_ptMousePos.Y);
 			int intLayoutCnt = LayoutCount;
 			int intResAreaIdx = 0;
@@ -569,8 +568,8 @@ namespace Intercom.SuperPrint
 							 bool _bolEnabledEmfArea)
 		{
 			// The returned values are discarded here.
-			PrDeviceHelper.GetDpi(PrDpiOrientation.DISPLAY_RESOLUTION_X);
-			PrDeviceHelper.GetDpi(PrDpiOrientation.DISPLAY_RESOLUTION_Y);
+			PrDeviceHelper.GetDpi(PrDpiOrientation.Horizontal);
+			PrDeviceHelper.GetDpi(PrDpiOrientation.Vertical);
 
 			PrThumbnailListItemCollection thumbnailListItems = this.lstThumbnail.DataContext as PrThumbnailListItemCollection;
 			if (_data == null)
@@ -583,7 +582,7 @@ namespace Intercom.SuperPrint
 											_data.PaperSizeInf.PaperName,
 											(int)grdPreviewCanvas.Width,
 											(int)grdPreviewCanvas.Height);
-			PrPrintDataProc pdp = new PrPrintDataProc(_data, PrUnitType.PIXEL, false);
+			PrPrintDataProc pdp = new PrPrintDataProc(_data, PrUnitType.Pixel, false);
 			RectangleF rect = pdp.GetEmfRectangle(
 											_intAreaIdx,
 											_intLstIdx,
@@ -915,7 +914,7 @@ namespace Intercom.SuperPrint
 							this.grdSaveRate.IsEnabled = m_colPrinters[intIdx].IsIS3Applicable;
 
 							// 両面印刷が可能かどうかを、プリンタの属性から取得する。
-							bool bolCanDuplexPrint = PrCommon.PrCommon.GetPrinterAbility(strPrinterName).CanDuplexPrint;
+							bool bolCanDuplexPrint = PrCommon.GetPrinterAbility(strPrinterName).CanDuplexPrint;
 							this.chkPrintBothSide.IsEnabled = (bolCanDuplexPrint) && (!this.BookletMode); // add 2013/09/11 現行の IP 同様、小冊子モードなら使用不可に
 
 							// ユーザ設定ファイルはプリンタ名末尾のIS3は付加しないで格納する様にする。
@@ -960,7 +959,7 @@ namespace Intercom.SuperPrint
 									this.grdSaveRate.IsEnabled = m_colPrinters[intIdx].IsIS3Applicable;
 
 									// 両面印刷が可能かどうかを、プリンタの属性から取得する。
-									bool bolCanDuplexPrint = PrCommon.PrCommon.GetPrinterAbility(strPrinterName).CanDuplexPrint;
+									bool bolCanDuplexPrint = PrCommon.GetPrinterAbility(strPrinterName).CanDuplexPrint;
 									this.chkPrintBothSide.IsEnabled = (bolCanDuplexPrint) && (!this.BookletMode); // add 2013/09/11 現行の IP 同様、小冊子モードなら使用不可に
 
 									// ユーザ設定ファイルはプリンタ名末尾のIS3は付加しないで格納する様にする。
@@ -992,7 +991,7 @@ namespace Intercom.SuperPrint
 								this.grdSaveRate.IsEnabled = m_colPrinters[0].IsIS3Applicable;
 
 								// 両面印刷が可能かどうかを、プリンタの属性から取得する。
-								bool bolCanDuplexPrint = PrCommon.PrCommon.GetPrinterAbility(_strPrinterName).CanDuplexPrint;
+								bool bolCanDuplexPrint = PrCommon.GetPrinterAbility(_strPrinterName).CanDuplexPrint;
 								this.chkPrintBothSide.IsEnabled = (bolCanDuplexPrint) && (!this.BookletMode); // add 2013/09/11 現行の IP 同様、小冊子モードなら使用不可に
 
 								// ユーザ設定ファイルはプリンタ名末尾のIS3は付加しないで格納する様にする。
@@ -1026,7 +1025,7 @@ namespace Intercom.SuperPrint
 						this.grdSaveRate.IsEnabled = m_colPrinters[0].IsIS3Applicable;
 
 						// 両面印刷が可能かどうかを、プリンタの属性から取得する。
-						bool bolCanDuplexPrint = PrCommon.PrCommon.GetPrinterAbility(_strPrinterName).CanDuplexPrint;
+						bool bolCanDuplexPrint = PrCommon.GetPrinterAbility(_strPrinterName).CanDuplexPrint;
 						this.chkPrintBothSide.IsEnabled = (bolCanDuplexPrint) && (!this.BookletMode); // add 2013/09/11 現行の IP 同様、小冊子モードなら使用不可に
 
 						// ユーザ設定ファイルはプリンタ名末尾のIS3は付加しないで格納する様にする。
@@ -1115,8 +1114,8 @@ namespace Intercom.SuperPrint
 					_fltWidth = (int)(_fltPerInch1 > _fltPerInch2 ? _fltPerInch2 : _fltPerInch1);
 					_fltHeight = (int)(_fltPerInch1 > _fltPerInch2 ? _fltPerInch1 : _fltPerInch2);
 				}
-				_fltWidth = PrUnitConverter.perInch2pixel(_fltWidth, PrDeviceHelper.GetDpi(PrDpiOrientation.DISPLAY_RESOLUTION_X));
-				_fltHeight = PrUnitConverter.perInch2pixel(_fltHeight, PrDeviceHelper.GetDpi(PrDpiOrientation.DISPLAY_RESOLUTION_Y));
+				_fltWidth = PrCommon.PrUnitConverter.perInch2pixel(_fltWidth, PrDeviceHelper.GetDpi(PrDpiOrientation.Horizontal));
+				_fltHeight = PrCommon.PrUnitConverter.perInch2pixel(_fltHeight, PrDeviceHelper.GetDpi(PrDpiOrientation.Vertical));
 				if (System.Windows.Application.Current != null &&
 							System.Windows.Application.Current.Dispatcher.CheckAccess())
 				{

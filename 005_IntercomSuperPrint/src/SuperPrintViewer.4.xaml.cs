@@ -613,20 +613,20 @@ namespace Intercom.SuperPrint
         }
 
         /// <summary>
-        /// The first saving-method item is relabelled with the name of the mono or colour item that
+        /// The first saving-method item is relabelled with the name of the inkjet or laser item that
         /// matches the printer type; for any other type it shows the plain label. This assumes the
         /// combo box holds at least four items in that order.
         /// </summary>
         private void UpdateSavingMethodAutoName(string inPrinterName)
         {
-            PrIS3Library.PRINTERTYPE ePrinterType = PrIS3Library.GetPrinterType(inPrinterName);
+            PrIS3Library.PRINTERTYPE ePrinterType = PrIS3Library.GetPrinterType(inPrinterName) & PrIS3Library.PRINTERTYPE.MASK_TYPE;
             string strPrinterType = null;
 
-            if (ePrinterType == PrIS3Library.PRINTERTYPE.MONO)
+            if (ePrinterType == PrIS3Library.PRINTERTYPE.INKJET)
             {
                 strPrinterType = (cmbSavingMethod.Items[1] as ComboBoxItem).Content.ToString();
             }
-            else if (ePrinterType == PrIS3Library.PRINTERTYPE.COLOR)
+            else if (ePrinterType == PrIS3Library.PRINTERTYPE.LASER)
             {
                 strPrinterType = (cmbSavingMethod.Items[3] as ComboBoxItem).Content.ToString();
             }

@@ -110,6 +110,14 @@ namespace Intercom.SuperPrint
         }
 
         /// <summary>
+        /// 保存処理の終了状態（中止された場合以外は OK）
+        /// </summary>
+        private ePDRRS StatusOut(ePrExportOperationType _type)
+        {
+            return (_type == ePrExportOperationType.Cancel) ? ePDRRS.Cancel : ePDRRS.OK;
+        }
+
+        /// <summary>
         /// PDF用のファイル名を得る
         /// </summary>
         /// <returns></returns>

@@ -342,7 +342,7 @@ namespace Intercom.SuperPrint {
                                                 m_intSavingMethodFromIS = _SavingMethod;
                                                 if (m_intSavingMethodFromIS != -1)
                                                 {
-                                                    PrIS3Library.SavingMethodType Type = PrIS3Library.SavingMethodType.None;
+                                                    PrIS3Library.SavingMethodType Type = PrIS3Library.SavingMethodType.Auto;
                                                     // The raw number from the pipe is cast without a
                                                     // range check, and then mapped to the enum whose
                                                     // value is the combo index.
@@ -764,7 +764,7 @@ namespace Intercom.SuperPrint {
         {
             // Every preset name comes from the Name attribute, so an element without it throws
             // here.
-            String strFileName = PrIS3Library.GetEmbededString(PrIS3Library.EMBEDEDSTRING.EMBEDEID_DEFAULT_PRESET);
+            String strFileName = PrIS3Library.GetEmbededString(PrIS3Library.EMBEDEDSTRING.PRINTAPP);
             bool bServeInkprint = false;
             IEnumerable<System.Xml.Linq.XElement> elements = PrIS3Library.GetPredefinedList(strFileName, out bServeInkprint);
 
@@ -865,17 +865,17 @@ namespace Intercom.SuperPrint {
         /// プリセットの削減方式 ID を削減方式に変換する。
         /// </summary>
         protected static PrIS3Library.SavingMethodType IDToSavingMethod(string value) {
-            PrIS3Library.SavingMethodType type = PrIS3Library.SavingMethodType.None;
+            PrIS3Library.SavingMethodType type = PrIS3Library.SavingMethodType.Auto;
             // Unknown or empty IDs map to None.
             switch (value) {
             case "Laser":
                 type = PrIS3Library.SavingMethodType.Laser;
                 break;
             case "Inkjet":
-                type = PrIS3Library.SavingMethodType.Inkjet;
+                type = PrIS3Library.SavingMethodType.InkJet;
                 break;
             case "InkjetPhoto":
-                type = PrIS3Library.SavingMethodType.InkjetPhoto;
+                type = PrIS3Library.SavingMethodType.InkJetPhoto;
                 break;
             }
             return type;

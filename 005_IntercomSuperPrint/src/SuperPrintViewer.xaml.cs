@@ -146,7 +146,7 @@ namespace Intercom.SuperPrint {
 
       private bool waitDlgCompleteFlag;
       private bool m_bolIsEnabledBorderLine;
-      private DebenuPDFLibraryDLL1016.PDFLibrary m_pdfLibrary;
+      private DebenuPDFLibraryDLL1016.PDFLibrary qp;
       private bool _loadEMFAsImage;
       #endregion
       #region - public  -------------------------------------

@@ -8,7 +8,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using PrinterObjectCtrl;
 using System.Threading;
 using DebenuPDFLibraryDLL1016;
 
@@ -25,6 +24,34 @@ namespace Intercom.SuperPrint
 		Print,
 		Export,
 		ExportPDF,
+	}
+
+	/// <summary>
+	/// 保存（エクスポート）時のファイルの扱い
+	/// </summary>
+	public enum ePrExportOperationType
+	{
+		/// <summary>保存する</summary>
+		Export,
+		/// <summary>既存ファイルに上書きする</summary>
+		Overwrite,
+		/// <summary>以降の既存ファイルにも全て上書きする</summary>
+		AllOverwrite,
+		/// <summary>このファイルは保存しない</summary>
+		SaveButSkip,
+		/// <summary>TIFF のページを保存しない</summary>
+		TIFFPageReduce,
+		/// <summary>保存を中止する</summary>
+		Cancel,
+	}
+
+	/// <summary>
+	/// 進行状況ダイアログの問い合わせ結果
+	/// </summary>
+	public enum ePDRRS
+	{
+		OK,
+		Cancel,
 	}
 
 	/// <summary>

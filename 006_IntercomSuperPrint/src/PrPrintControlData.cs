@@ -169,6 +169,12 @@ namespace Intercom.SuperPrint {
         /// </summary>
         [XmlIgnore]
         public bool SaveSettings;
+
+        /// <summary>
+        /// レイアウトした用紙が横向きか
+        /// </summary>
+        [XmlIgnore]
+        public bool LayoutLandscape;
         #endregion
 
         #region コンストラクタ
@@ -238,6 +244,7 @@ namespace Intercom.SuperPrint {
                 clone.BorderLineColor = this.BorderLineColor;
                 clone.PreviewResolution = this.PreviewResolution;
                 clone.SaveSettings = SaveSettings;
+                clone.LayoutLandscape = this.LayoutLandscape;
                 
                 //------------------
                 // [プロパティのコピー（ここまで）]
