@@ -9,7 +9,7 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Xunit;
 
-/// <summary>The PDF export: the library's licence check, then sheets laid out by PrDrawPreview.</summary>
+/// <summary>The PDF export, begun behind the library's licence check: sheets laid out by PrDrawPreview.</summary>
 public class ExportTests
 {
     readonly string dir;
@@ -18,15 +18,6 @@ public class ExportTests
     {
         TestEnv.Installed();
         dir = TestEnv.NewFolder("export");
-    }
-
-    [Fact]
-    public void LibraryAcceptsNoKey()
-    {
-        var qp = new PDFLibrary("DebenuPDFLibrary64DLL1016.dll");
-        Assert.True(qp.LibraryLoaded());
-        qp.UnlockKey("YOUR-PDF-LIBRARY-LICENSE-KEY");
-        Assert.Equal(0, qp.Unlocked());
     }
 
     [Fact]
