@@ -153,8 +153,8 @@ namespace Intercom.SuperPrint
             //--- 結合無効ファイルの場合
             // リストアイテム取得
             PrThumbnailListItem dragingData = dragingContainer.Content as PrThumbnailListItem;
-            // A page whose EMF file is not set to print is reported and the selection is restored,
-            // but the drag below still proceeds for that container.
+            // A page whose EMF file is not set to print is reported, the selection is restored
+            // and no drag is started.
             if (dragingData != null
                 && dragingData.EmfFile.IsPrint == false)
             {
@@ -164,6 +164,7 @@ namespace Intercom.SuperPrint
 
                 SuperPrintViewer spv = System.Windows.Application.Current.MainWindow as SuperPrintViewer;
                 spv.lstThumbnail.SelectedIndex = spv.lstThumbnail.BeforeSelectedIndex;
+                return;
             }
 
             // setup drag drop adorner

@@ -358,6 +358,7 @@ namespace Intercom.SuperPrint
                         // prompts are made.
                         if (_type != ePrExportOperationType.AllOverwrite)
                         {
+                            _type = ePrExportOperationType.Export;
                             if (File.Exists(_strSaveFilePath))
                             {
                                 Dispatcher.Invoke(_act ?? (_act = new Action(() =>
@@ -647,6 +648,7 @@ namespace Intercom.SuperPrint
 
                         if (_type != ePrExportOperationType.AllOverwrite)
                         {
+                            _type = ePrExportOperationType.Export;
                             if (File.Exists(_strSaveFilePath))
                             {
                                 Dispatcher.Invoke(_act ?? (_act = new Action(() =>

@@ -862,7 +862,7 @@ namespace Intercom.SuperPrint
                         _data.IsAlloc4Horizontal = IsAlloc4Horizontal;
                         _data.Copies = (short)numPrintCount.Value;
                         _data.Collate = mnuPartUnit.IsCheckable;
-                        _data.BorderLineFlag = IsEnabledBorderLine ? 1 : 0;
+                        _data.BorderLineFlag = (IsEnabledBorderLine && BorderLineMode != 0) ? 1 : 0;
                         _data.DuplexFlag = DuplexFlag;
                         _data.UserPrinterSetting.ColorFlag = ColorFlag;
                         _data.UserPrinterSetting.Enabled = SaveEnabled;

@@ -866,7 +866,7 @@ namespace Intercom.SuperPrint {
         /// </summary>
         protected static PrIS3Library.SavingMethodType IDToSavingMethod(string value) {
             PrIS3Library.SavingMethodType type = PrIS3Library.SavingMethodType.Auto;
-            // Unknown or empty IDs map to None.
+            // Unknown or empty IDs map to Auto.
             switch (value) {
             case "Laser":
                 type = PrIS3Library.SavingMethodType.Laser;
