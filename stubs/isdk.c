@@ -1,20 +1,23 @@
 /*
- * Stand-in for ISDK.dll, the InkSaver printer driver SDK that PrIS3Library
- * calls (the 25 ISCI_* functions), for running under Mono on Linux. It is
- * part of libprstub.so; SuperPrint.dll.config maps ISDK.dll to it.
+ * Stand-in for ISDK.dll, the InkSaver printer driver SDK, for running under
+ * Mono on Linux. It holds the ISCI_* functions that PrIS3Library calls:
+ * Get/SetInkSaverEnabled, Get/SetEconomizeRate, Get/SetSavingMethod,
+ * Get/SetMonochromeMode, Get/SetTargetPrinter, Get/SetLogMaxDay,
+ * LoadEmbededInfo, GetEmbededLong, GetEmbededString, GetPrinterType,
+ * GetColorCaps, GetAccessLevel, ClearTemporarySettings and SetSaveSettings.
+ * It is part of libprstub.so; SuperPrint.dll.config maps ISDK.dll to it.
  *
  * It does not save ink: it keeps the SDK's settings, per printer and per
  * settings scope (SETTINGS\ALL, SETTINGS\TEMPORARY, ...), in its own ini
  * file ($ISDK_SETTINGS, else $HOME/.ISDK.ini):
  *   [<printer or scope>] Enabled, EconomizeRate, SavingMethod (raw value),
- *                        MonochromeMode, PromptPerJob, and, read only,
+ *                        MonochromeMode, and, read only,
  *                        PrinterType (default 0, inkjet) and
  *                        ColorCaps (default 3, colour and monochrome)
- *   [ISDK]               TargetPrinter, AccessLevel, LogMaxDay, SaveSettings,
- *                        SavingReport, and, read only, Edition (default
- *                        "Standard") and Installed (0: every call answers
- *                        ISCIERR_NOT_INSTALLED, or an unknown printer type
- *                        and colour caps)
+ *   [ISDK]               TargetPrinter, LogMaxDay, SaveSettings, and, read
+ *                        only, AccessLevel and Installed (0: every call
+ *                        answers ISCIERR_NOT_INSTALLED, or an unknown
+ *                        printer type and colour caps)
  * Embedded job information needs a GDI metafile handle, which Mono does not
  * have: ISCI_LoadEmbededInfo and the ISCI_GetEmbeded* calls answer
  * ISCIERR_NOVALUE.
@@ -152,19 +155,6 @@ int ISCI_SetSavingMethod(const uint16_t *printer, int32_t value)
     return printer_set(printer, "SavingMethod", value);
 }
 
-int ISCI_GetPromptPerJob(const uint16_t *printer, uint8_t *show)
-{
-    int v = 0, r = printer_get(printer, "PromptPerJob", 0, &v);
-    if (r == ISCIERR_SUCCESS)
-        *show = v != 0;
-    return r;
-}
-
-int ISCI_SetPromptPerJob(const uint16_t *printer, int show)
-{
-    return printer_set(printer, "PromptPerJob", show != 0);
-}
-
 int ISCI_GetMonochromeMode(const uint16_t *printer, uint8_t *mode)
 {
     int v = 0, r = printer_get(printer, "MonochromeMode", 0, &v);
@@ -240,18 +230,6 @@ int ISCI_GetPrinterType(const uint16_t *printer)
     return r;
 }
 
-int ISCI_GetInstalledEdition(uint16_t *edition, int32_t *len)
-{
-    char *v;
-    int r;
-    if (!installed())
-        return ISCIERR_NOT_INSTALLED;
-    v = get_str(SDK, "Edition", "Standard");
-    r = copy_out(v, edition, len);
-    free(v);
-    return r;
-}
-
 int ISCI_ClearTemporarySettings(void)
 {
     return set_str(TEMPORARY, NULL, NULL);
@@ -263,23 +241,6 @@ int ISCI_GetAccessLevel(int32_t *level)
         return ISCIERR_NOT_INSTALLED;
     *level = get_int(SDK, "AccessLevel", 0);
     return ISCIERR_SUCCESS;
-}
-
-int ISCI_SetAccessLevel(int32_t level)
-{
-    return set_int(SDK, "AccessLevel", level);
-}
-
-int ISCI_SetSavingReport(const uint16_t *report)
-{
-    char *p = stub_utf8(report), *c;
-    int r;
-    for (c = p; c && *c; c++)
-        if (*c == '\r' || *c == '\n')
-            *c = ' ';
-    r = set_str(SDK, "SavingReport", p ? p : "");
-    free(p);
-    return r;
 }
 
 int ISCI_GetColorCaps(const uint16_t *printer)

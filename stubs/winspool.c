@@ -2,9 +2,10 @@
  * Stand-in for winspool.drv (OpenPrinter, GetPrinter level 2, ClosePrinter),
  * for running under Mono on Linux; part of libprstub.so, mapped through
  * SuperPrint.dll.config. It answers for the printers Mono knows, the CUPS
- * destinations, read through libcups. PRINTER_INFO_2 strings are UTF-8, as
- * Mono marshals CharSet.Auto. A queue is a network printer when CUPS marks
- * it remote or its device URI is a network one.
+ * destinations, read through libcups. Of PRINTER_INFO_2 it fills only what
+ * the code reads: Attributes (a queue is a network printer when CUPS marks it
+ * remote or its device URI is a network one, else local) and cJobs (the
+ * queue's pending, held and printing jobs in CUPS).
  */
 #include <dlfcn.h>
 #include <errno.h>
@@ -17,11 +18,10 @@
 #define ERROR_INVALID_LEVEL 124
 #define ERROR_INVALID_PRINTER_NAME 1801
 
-#define PRINTER_ATTRIBUTE_DEFAULT 0x04
-#define PRINTER_ATTRIBUTE_SHARED 0x08
 #define PRINTER_ATTRIBUTE_NETWORK 0x10
 #define PRINTER_ATTRIBUTE_LOCAL 0x40
 #define CUPS_PRINTER_REMOTE 0x0002
+#define CUPS_WHICHJOBS_ACTIVE 0
 
 typedef struct {
     char *name, *value;
@@ -44,6 +44,8 @@ typedef struct {
 static cups_dest_t *(*get_named_dest)(void *, const char *, const char *);
 static void (*free_dests)(int, cups_dest_t *);
 static const char *(*get_option)(const char *, int, cups_option_t *);
+static int (*get_jobs)(void **, const char *, int, int);
+static void (*free_jobs)(int, void *);
 
 static int cups(void)
 {
@@ -52,8 +54,10 @@ static int cups(void)
         get_named_dest = (cups_dest_t * (*)(void *, const char *, const char *)) dlsym(lib, "cupsGetNamedDest");
         free_dests = (void (*)(int, cups_dest_t *))dlsym(lib, "cupsFreeDests");
         get_option = (const char *(*)(const char *, int, cups_option_t *))dlsym(lib, "cupsGetOption");
+        get_jobs = (int (*)(void **, const char *, int, int))dlsym(lib, "cupsGetJobs");
+        free_jobs = (void (*)(int, void *))dlsym(lib, "cupsFreeJobs");
     }
-    return lib && get_named_dest && free_dests && get_option;
+    return lib && get_named_dest && free_dests && get_option && get_jobs && free_jobs;
 }
 
 static const char *opt(cups_dest_t *d, const char *name)
@@ -99,11 +103,10 @@ static int network_uri(const char *uri)
 int GetPrinter(void *handle, int level, uint8_t *buf, int size, int *needed)
 {
     cups_dest_t *d;
-    const char *s[5];
-    char *p;
-    int i, total = sizeof(PRINTER_INFO_2);
     PRINTER_INFO_2 *info = (PRINTER_INFO_2 *)buf;
+    void *jobs = NULL;
     long type;
+    int n;
 
     *needed = 0;
     if (level != 2) {
@@ -114,35 +117,18 @@ int GetPrinter(void *handle, int level, uint8_t *buf, int size, int *needed)
         errno = ERROR_INVALID_HANDLE;
         return 0;
     }
-    s[0] = d->name;
-    s[1] = opt(d, "device-uri");
-    s[2] = opt(d, "printer-make-and-model");
-    s[3] = opt(d, "printer-info");
-    s[4] = opt(d, "printer-location");
-    for (i = 0; i < 5; i++)
-        total += (int)strlen(s[i]) + 1;
-    *needed = total;
-    if (!buf || size < total) {
+    *needed = sizeof(PRINTER_INFO_2);
+    if (!buf || size < *needed) {
         free_dests(1, d);
         errno = ERROR_INSUFFICIENT_BUFFER;
         return 0;
     }
     memset(info, 0, sizeof *info);
-    p = (char *)(info + 1);
-    for (i = 0; i < 5; i++) {
-        char **field[] = {&info->pPrinterName, &info->pPortName, &info->pDriverName, &info->pComment, &info->pLocation};
-        *field[i] = strcpy(p, s[i]);
-        p += strlen(s[i]) + 1;
-    }
-    info->pShareName = strcmp(opt(d, "printer-is-shared"), "true") == 0 ? info->pPrinterName : NULL;
     type = strtol(opt(d, "printer-type"), NULL, 10);
-    info->Attributes = (type & CUPS_PRINTER_REMOTE) || network_uri(s[1]) ? PRINTER_ATTRIBUTE_NETWORK : PRINTER_ATTRIBUTE_LOCAL;
-    if (info->pShareName)
-        info->Attributes |= PRINTER_ATTRIBUTE_SHARED;
-    if (d->is_default)
-        info->Attributes |= PRINTER_ATTRIBUTE_DEFAULT;
-    info->Priority = info->DefaultPriority = 1;
-    info->Status = strcmp(opt(d, "printer-state"), "5") == 0 ? 1 : 0;
+    info->Attributes = (type & CUPS_PRINTER_REMOTE) || network_uri(opt(d, "device-uri")) ? PRINTER_ATTRIBUTE_NETWORK : PRINTER_ATTRIBUTE_LOCAL;
+    n = get_jobs(&jobs, d->name, 0, CUPS_WHICHJOBS_ACTIVE);
+    info->cJobs = n > 0 ? (uint32_t)n : 0;
+    free_jobs(n, jobs);
     free_dests(1, d);
     return 1;
 }

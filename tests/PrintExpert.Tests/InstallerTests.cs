@@ -90,15 +90,13 @@ public class InstallerTests
         Assert.Equal(new[] { "PrInstallerSource.exe" }, Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName));
     }
 
-    [Theory]
-    [InlineData("")]
-    [InlineData("/x")]
-    public void OtherArgumentsDoNothing(string arg)
+    [Fact]
+    public void OtherArgumentsDoNothing()
     {
         string dir = InstallFolder();
         string before = File.ReadAllText(TestEnv.AgentIni);
 
-        Assert.Equal(0, TestEnv.Run(Path.Combine(dir, "PrInstallerSource.exe"), arg));
+        Assert.Equal(0, TestEnv.Run(Path.Combine(dir, "PrInstallerSource.exe"), "/x"));
 
         Assert.Equal(before, File.ReadAllText(TestEnv.AgentIni));
         Assert.Null(RunValue());

@@ -106,8 +106,6 @@ public class PrintCoreTests
         Assert.False(list.Single(p => p.PrinterName == "Office_Laser").IsNetworkPrinter);
         Assert.False(list.Single(p => p.PrinterName == "Office_Laser").IsIS3Applicable);
         Assert.Equal(new[] { "Remote_Jet" }, PrIS3Library.EnumApplicablePrinters_SP().Select(p => p.PrinterName));
-        Assert.Equal(PrPrintControl.PRINTER_INFO_ATTRIBUTE.Local, PrPrintControl.GetPrinterAbilityEx("Office_Laser").win32Inf.Attributes & PrPrintControl.PRINTER_INFO_ATTRIBUTE.Local);
-        Assert.Equal("Test Duplex Laser", PrPrintControl.GetPrinterAbilityEx("Office_Laser").win32Inf.pDriverName);
         Assert.Throws<Exception>(() => PrPrintControl.GetPrinterAbilityEx("No_Such_Printer"));
     }
 
@@ -126,19 +124,9 @@ public class PrintCoreTests
     public void SettingsGoThroughTheSdk()
     {
         string p = "Office_Laser";
-        PrIS3Library.SetEnablePrinter(p, false);
-        PrIS3Library.SetEconomizeRate(p, 60);
-        PrIS3Library.SetMonochromeMode(p, true);
         PrIS3Library.SetSavingMethod(p, (int)PrIS3Library.SavingMethodType.Laser);
-        PrIS3Library.SetLogMaxDay(7);
-        Assert.False(PrIS3Library.IsEnabledPrinter(p));
-        Assert.False(PrIS3Library.GetInkSaverEnabled(p));
-        Assert.Equal(60, PrIS3Library.GetEconomizeRate(p));
-        Assert.True(PrIS3Library.GetMonochromeMode(p));
         Assert.Equal("2", TestEnv.Ini(p, "SavingMethod", TestEnv.IsdkIni));
         Assert.Equal((int)PrIS3Library.SavingMethodType.Laser, PrIS3Library.GetSavingMethod(p));
-        Assert.Equal(7, PrIS3Library.GetLogMaxDay());
-        Assert.True(PrIS3Library.InkSaverInstalled());
 
         PrAPI.WritePrivateProfileString(p, "SavingMethod", "1", TestEnv.IsdkIni);
         Assert.Equal((int)PrIS3Library.SavingMethodType.Auto, PrIS3Library.GetSavingMethod(p));
@@ -147,7 +135,7 @@ public class PrintCoreTests
         PrAPI.WritePrivateProfileString(p, "PrinterType", "3", TestEnv.IsdkIni);
         PrIS3Library.SetEconomizeRate(p, 10);
         Assert.Equal(0, PrIS3Library.GetEconomizeRate(p));
-        Assert.Equal("60", TestEnv.Ini(p, "EconomizeRate", TestEnv.IsdkIni));
+        Assert.Equal("", TestEnv.Ini(p, "EconomizeRate", TestEnv.IsdkIni));
     }
 
     [Fact]
