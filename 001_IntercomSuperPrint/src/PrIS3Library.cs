@@ -45,10 +45,7 @@ namespace Intercom.SuperPrint
                     // first read is not seen by this instance.
                     if (m_IsIS3Enabled == -1)
                     {
-                        // The enabled state is read for ISCI_SETTINGS_ALL, not for PrinterName, so
-                        // every instance reports the same global switch rather than a per-printer
-                        // value.
-                        if (PrIS3Library.IsEnabledPrinter(PrIS3Library.ISCI_SETTINGS_ALL))
+                        if (PrIS3Library.IsEnabledPrinter(this.PrinterName))
                         {
                             m_IsIS3Enabled = 1;
                         }

@@ -265,7 +265,7 @@ namespace Intercom.SuperPrint
         /// <param name="cbBuf">印刷サーバーに格納する必要のあるバイト数（pPrinter バッファーのサイズ）</param>
         /// <param name="pcbNeeded">印刷サーバーに格納する必要のあるバイト数（pPrinter バッファーのサイズ）</param>
         /// <returns>成功＝TRUE，失敗＝FALSE</returns>
-        [DllImport("winspool.drv", SetLastError = true)]
+        [DllImport("winspool.drv", SetLastError = true, CharSet = CharSet.Auto)]
         static extern bool GetPrinter(
             IntPtr hPrinter,
             int dwLevel, 
@@ -426,6 +426,7 @@ namespace Intercom.SuperPrint
             this.m_data = _data.Clone();
             #region ローカル変数定義
             this.m_ret = PrintResultCode.Success;
+            this.m_message = "";
             this.m_printSetting = null;
             bool canceled = false;
             #endregion ローカル変数定義
@@ -1113,6 +1114,7 @@ namespace Intercom.SuperPrint
                                                             linePt.endPoint.Y - linePt.startPoint.Y);
                             }
                         }
+                        lineColor.Dispose();
                     }
                     catch (Exception ex)
                     {

@@ -183,8 +183,7 @@ namespace Intercom.SuperPrint
                     }
                 }
 
-                // mf_GetEmfImageSize returns 0x0 when FixedAspectRatio is false, so in that case
-                // this rectangle has no size.
+                // mf_GetEmfImageSize returns the whole page cell when FixedAspectRatio is false.
                 rt.Size = mf_GetEmfImageSize( pageSize, metafileWidth, metafileHeight );
             }
             else
@@ -668,9 +667,9 @@ namespace Intercom.SuperPrint
                                             else if( m_data.BorderLineFlag == 1 )
                                             {
                                                 borderLines.Add( new PrLinePoint( new PointF( startPoint.X,
-                                                                                              startPoint.Y + areaSize.Height / 2 ),
+                                                                                              startPoint.Y + areaSize.Height * 1 / 4 ),
                                                                                   new PointF( startPoint.X + areaSize.Width / 2,
-                                                                                              startPoint.Y + areaSize.Height / 2 ) ) );
+                                                                                              startPoint.Y + areaSize.Height * 1 / 4 ) ) );
 
                                                 borderLines.Add( new PrLinePoint( new PointF( startPoint.X + areaSize.Width / 2,
                                                                                               startPoint.Y ),
@@ -1355,7 +1354,10 @@ namespace Intercom.SuperPrint
                     rSize.Width = (float)_pageSize.Width;
                 }
             }
-            // Only the FixedAspectRatio path sets a size. Otherwise this stays 0x0.
+            else
+            {
+                rSize = _pageSize;
+            }
             return ( rSize );
         }
 
@@ -1703,11 +1705,12 @@ namespace Intercom.SuperPrint
 
                 //Graphicsオブジェクトを使うと、ImageAttributesを
                 //使用して描画できるので、Bitmapオブジェクトに描画
-                g.DrawImage( _source, new System.Drawing.Rectangle( 0, 0, _source.Width, _source.Height ),
-                    0, 0, _source.Width, _source.Height, System.Drawing.GraphicsUnit.Pixel, ia );
-                // Dispose is not reached if DrawImage throws, and cm and ia are never disposed on
-                // either path.
-                g.Dispose( );
+                using( g )
+                using( ia )
+                {
+                    g.DrawImage( _source, new System.Drawing.Rectangle( 0, 0, _source.Width, _source.Height ),
+                        0, 0, _source.Width, _source.Height, System.Drawing.GraphicsUnit.Pixel, ia );
+                }
 
                 return ( newBitmap );
 

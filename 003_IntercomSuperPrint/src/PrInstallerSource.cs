@@ -142,8 +142,12 @@ namespace Intercom.SuperPrint
                     StringBuilder shaerdEmfBuilder = new StringBuilder(260);
                     string agentSetting = Path.Combine(PrPath.BaseFolder, "AgentSetting.ini");
                     PrAPI.GetPrivateProfileString("SystemSetting", "EmfFolder", "", shaerdEmfBuilder, (uint)260, agentSetting);
-                    DeleteEmfFileAndFolder(shaerdEmfBuilder.ToString());
-                    OutputLog(string.Format("DeleteEmfFileAndFolder(\"{0}\") - Success", shaerdEmfBuilder.ToString()));
+                    // AgentSetting.ini は一般ユーザーも書き換えられるため、ベースフォルダ下の監視フォルダだけを削除する
+                    if (shaerdEmfBuilder.Length > 0 && Path.GetFullPath(shaerdEmfBuilder.ToString()).StartsWith(Path.GetFullPath(PrPath.BaseFolder) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    {
+                        DeleteEmfFileAndFolder(shaerdEmfBuilder.ToString());
+                        OutputLog(string.Format("DeleteEmfFileAndFolder(\"{0}\") - Success", shaerdEmfBuilder.ToString()));
+                    }
 
                     // Temporaryフォルダ
                     string tempfolder2 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\Temporary";
@@ -181,7 +185,7 @@ namespace Intercom.SuperPrint
 
                     if (PrAPI.WritePrivateProfileString("SystemSetting", "InstalledFolder", path, filepath) == 0)
                     {
-                        OutputLog(string.Format("SystemSetting - IntalledFolder を書き込めませんでした。 [{0}]", PrAPI.GetLastError()));
+                        OutputLog(string.Format("SystemSetting - IntalledFolder を書き込めませんでした。 [{0}]", Marshal.GetLastWin32Error()));
                         retCode = -5;
                         goto END_PROC;
                     }
@@ -192,7 +196,7 @@ namespace Intercom.SuperPrint
                     string emffolder = Path.Combine(PrPath.BaseFolder, "EMF");
                     if (PrAPI.WritePrivateProfileString("SystemSetting", "EmfFolder", emffolder, filepath) == 0)
                     {
-                        OutputLog(string.Format("SystemSetting - EmfFolder を書き込めませんでした。 [{0}]", PrAPI.GetLastError()));
+                        OutputLog(string.Format("SystemSetting - EmfFolder を書き込めませんでした。 [{0}]", Marshal.GetLastWin32Error()));
                         retCode = -6;
                         goto END_PROC;
                     }

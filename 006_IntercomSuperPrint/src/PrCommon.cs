@@ -33,10 +33,9 @@ namespace Intercom.SuperPrint
         /// <summary>同じ設定値を持つ複製を生成して返却する</summary>
         public PrUserSettings Copy()
         {
-            // Copy omits Collate, so the copy always keeps its field default of true whatever this
-            // instance holds.
             return new PrUserSettings()
             {
+                Collate = this.Collate,
                 IsDeleteEmfFile = this.IsDeleteEmfFile,
                 AutoClosePreviewFlag = this.AutoClosePreviewFlag,
                 LastSavedFolder = this.LastSavedFolder,
@@ -629,10 +628,8 @@ namespace Intercom.SuperPrint
 
                 // Printer name comparison below is exact, so a renamed printer is never matched
                 // and the method still returns true.
-                System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("Select * from Win32_Printer");
-
-                System.Management.ManagementObjectCollection printerCollection = searcher.Get();
-
+                using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("Select * from Win32_Printer"))
+                using (System.Management.ManagementObjectCollection printerCollection = searcher.Get())
                 foreach (ManagementObject item in printerCollection)
                 {
                     // インストールされているプリンターの中から自分（用紙削減印刷（Print Expert））を取得
@@ -765,6 +762,7 @@ namespace Intercom.SuperPrint
                         // entry containing the whole original text.
                         EventLog_OutputLogMessage("e " + _strMsg);
                     }
+                    logger.Dispose();
                 }
                 catch
                 { }
@@ -1021,11 +1019,10 @@ namespace Intercom.SuperPrint
             try
             {
                 // 以下のコードを使用してドメインの所属を調べる
-                ManagementObjectSearcher s
-                    = new ManagementObjectSearcher("SELECT PartOfDomain, Domain FROM Win32_ComputerSystem");
-
                 // 参加しているドメイン名を取得
-                ManagementObjectCollection collection = s.Get();
+                using (ManagementObjectSearcher s
+                    = new ManagementObjectSearcher("SELECT PartOfDomain, Domain FROM Win32_ComputerSystem"))
+                using (ManagementObjectCollection collection = s.Get())
                 foreach (ManagementObject obj in collection)
                 {
                     // Only the first row is used; for a workgroup machine Domain holds the

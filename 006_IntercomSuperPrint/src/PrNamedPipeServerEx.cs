@@ -103,7 +103,7 @@ namespace Intercom.SuperPrint
 					}
 					catch(Exception e)
 					{
-						m_outlog.OutLog(string.Format("e パイプクライアントからのメッセージ受信に失敗しました。\r\nパイプ名：{0}\r\n" + e.Message, m_strPipeName));
+						m_outlog.OutLog(string.Format("e パイプクライアントからのメッセージ受信に失敗しました。\r\nパイプ名：{0}\r\n{1}", m_strPipeName, e.Message));
 					}
 				}
 			}
@@ -127,9 +127,7 @@ namespace Intercom.SuperPrint
 			try
 			{
 				StreamReader	sr = new StreamReader(m_PipeServer, Encoding.Unicode);
-				char[] arrBuff = new char[1024];
-				sr.Read(arrBuff, 0, 1024);
-				string[]	arrResult = new string(arrBuff).Replace("\x00", "").Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+				string[]	arrResult = sr.ReadToEnd().Replace("\x00", "").Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
 				m_outlog.OutLog(string.Format("d パイプクライアントから文字列を受信しました。\r\nパイプ名：{0}", m_strPipeName));
 				return	arrResult;
 			}

@@ -245,6 +245,8 @@ namespace Intercom.SuperPrint {
                 clone.PreviewResolution = this.PreviewResolution;
                 clone.SaveSettings = SaveSettings;
                 clone.LayoutLandscape = this.LayoutLandscape;
+                clone.IsThumbnail = this.IsThumbnail;
+                clone.IsISDKColorOnly = this.IsISDKColorOnly;
                 
                 //------------------
                 // [プロパティのコピー（ここまで）]

@@ -76,6 +76,7 @@ public class CoreRulesTests
         PrSettingsParser.Save(us);
         var usBack = (PrUserSettings)PrSettingsParser.Load(typeof(PrUserSettings));
         Assert.Equal(4, usBack.LayoutCount);
+        Assert.False(new PrUserSettings { Collate = false }.Copy().Collate);
         Assert.Equal("プリンター", usBack.PrinterName);
         Assert.True(File.Exists(Path.Combine(PrPath.UserFolder, "UserSetting.settings")));
 
@@ -101,6 +102,8 @@ public class CoreRulesTests
         Assert.Contains("規定外", Assert.Throws<Exception>(() => PrSettingsParser.Save(new PrForceSettings(), "x")).Message);
         File.WriteAllText(Path.Combine(PrPath.BaseFolder, "broken.settings"), "<not xml");
         Assert.Contains("読み込めません", Assert.Throws<Exception>(() => PrSettingsParser.Load(typeof(PrPrinterSettings), "broken")).Message);
+        // A broken file is not taken for a missing folder, which the viewer answers with defaults written over it.
+        Assert.Contains("読み込めません", Assert.Throws<Exception>(() => new PrSettingsParserEx(null).Load(typeof(PrPrinterSettings), "broken")).Message);
     }
 
     [Fact]

@@ -65,7 +65,8 @@ public class InstallerTests
             EventLog.CreateEventSource("PrintExpertLog", "MNPExp");
         }
         string dir = InstallFolder();
-        string shared = TestEnv.NewFolder("sharedemf");
+        string shared = Path.Combine(PrPath.BaseFolder, "Shared");
+        Directory.CreateDirectory(shared);
         File.WriteAllText(Path.Combine(shared, "000001.emf"), "");
         PrAPI.WritePrivateProfileString("SystemSetting", "EmfFolder", shared, TestEnv.AgentIni);
         foreach (string sub in new[] { "EMF", "Temporary", Path.Combine("Users", "someone") })
@@ -88,6 +89,13 @@ public class InstallerTests
         }
         Assert.Null(RunValue());
         Assert.Equal(new[] { "PrInstallerSource.exe" }, Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName));
+
+        // Any user can change the ini, so EMF files outside the base folder are left alone.
+        string outside = TestEnv.NewFolder("outsideemf");
+        File.WriteAllText(Path.Combine(outside, "000001.emf"), "");
+        PrAPI.WritePrivateProfileString("SystemSetting", "EmfFolder", outside, TestEnv.AgentIni);
+        Assert.Equal(0, TestEnv.Run(Path.Combine(InstallFolder(), "PrInstallerSource.exe"), "/u"));
+        Assert.True(File.Exists(Path.Combine(outside, "000001.emf")));
     }
 
     [Fact]

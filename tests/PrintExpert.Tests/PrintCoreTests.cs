@@ -88,6 +88,13 @@ public class PrintCoreTests
         data = Job(3, 1);
         new PrPrintControl().Print(data, ref message);
         Assert.Equal(PrPrinterSettings.DuplexMode.disable, ((PrPrinterSettings)PrSettingsParser.Load(typeof(PrPrinterSettings), "Office_Laser")).PortraitLongSideReverseMode);
+
+        // Each job on a reused control reports its own message only.
+        var control = new PrPrintControl();
+        string first = "", second = "";
+        control.Print(Job(1, 1), ref first);
+        control.Print(Job(1, 1), ref second);
+        Assert.Equal(first, second);
     }
 
     [Fact]
@@ -106,6 +113,8 @@ public class PrintCoreTests
         Assert.False(list.Single(p => p.PrinterName == "Office_Laser").IsNetworkPrinter);
         Assert.False(list.Single(p => p.PrinterName == "Office_Laser").IsIS3Applicable);
         Assert.Equal(new[] { "Remote_Jet" }, PrIS3Library.EnumApplicablePrinters_SP().Select(p => p.PrinterName));
+        PrAPI.WritePrivateProfileString("Office_Laser", "Enabled", "0", TestEnv.IsdkIni);
+        Assert.Equal(new[] { "Remote_Jet" }, PrIS3Library.EnumEnabledPrinters_SP().Select(p => p.PrinterName));
         Assert.Throws<Exception>(() => PrPrintControl.GetPrinterAbilityEx("No_Such_Printer"));
     }
 
@@ -227,6 +236,9 @@ public class PrintCoreTests
         Assert.Equal(new[] { new PointF(110, 20), new PointF(110, 70), new PointF(10, 20) }, PrPrintDataProc.GetEmfOutPoints(new RectangleF(10, 20, 100, 50), 90));
         Assert.Equal(new[] { new PointF(10, 70), new PointF(10, 20), new PointF(110, 70) }, PrPrintDataProc.GetEmfOutPoints(new RectangleF(10, 20, 100, 50), 270));
 
+        data.FixedAspectRatio = false;
+        Assert.Equal(new SizeF(823, 1165), proc.GetEmfRectangle(0, 0, true).Size);
+
         string fit = TestEnv.Emf(Path.Combine(dir, "fit.emf"), 10, 20, 409, 319);
         Assert.Equal(new RectangleF(10, 20, 400, 300), PrPrintDataProc.GetFitDrawRectFromEmfFile(fit));
     }
@@ -258,6 +270,13 @@ public class PrintCoreTests
         Assert.Equal(new PointF(584.5f, 2), lines[1].startPoint);
         data.BorderLineFlag = 0;
         Assert.Empty(proc.GetBorderLines());
+
+        // One page on a landscape 8-up sheet: the divider closes the first row, a quarter down.
+        data.LayoutCount = 8;
+        data.Landscape = true;
+        data.BorderLineFlag = 1;
+        lines = new PrPrintDataProc(data, PrUnitType.PerInch).GetBorderLines(1);
+        Assert.Equal(lines[1].endPoint.Y, lines[0].startPoint.Y);
 
         Assert.Throws<Exception>(() => new PrPrintDataProc(data, PrUnitType.Unknown));
         Assert.Throws<Exception>(() => new PrPrintDataProc(data, PrUnitType.Pixel));
