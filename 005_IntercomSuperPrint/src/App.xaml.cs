@@ -96,8 +96,9 @@ namespace Intercom.SuperPrint
                     Environment.Exit(0);
                 }
 
-                // The first instance also holds the send mutex for its lifetime, so a process that
-                // already has it is treated as a duplicate and exits.
+                // The first instance also holds the send mutex until its window has handled its own
+                // command line, so later senders wait until it can receive. A process that cannot
+                // take it is treated as a duplicate and exits.
                 m_mtxPipe = new Mutex(false, "PrSendPipeMessageMutex " + PrSettingsParser.UserAccountNameForPath);
                 if (!m_mtxPipe.WaitOne(0, false))
                 {

@@ -30,9 +30,7 @@ namespace Intercom.SuperPrint
         private static void OnDropTargetListChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             System.Windows.Controls.ItemsControl obj = sender as ItemsControl;
-            // Only a concrete List<ItemsControl> is accepted here; any other IList implementation
-            // is ignored and no drag handlers are attached.
-            List<ItemsControl> targetList = e.NewValue as List<ItemsControl>;
+            IList<ItemsControl> targetList = e.NewValue as IList<ItemsControl>;
             if (obj == null || targetList == null)
             {
                 return;

@@ -36,11 +36,19 @@ namespace Intercom.SuperPrint
 
                 // ToInt32 keeps only the low 32 bits, which is sufficient because window styles
                 // fit in 32 bits.
-                uint style = (uint)GetWindowLongPtr(hwnd, GWL_STYLE).ToInt32();
+                // A 32-bit user32 exports only GetWindowLong and SetWindowLong.
+                uint style = (IntPtr.Size == 8) ? (uint)GetWindowLongPtr(hwnd, GWL_STYLE).ToInt32() : GetWindowLong(hwnd, GWL_STYLE);
                 // Clears the WS_SYSMENU bit (0x00080000) so the wait dialog has no system menu or
                 // close button.
                 style &= 0xfff7ffff;
-                SetWindowLongPtr(hwnd, GWL_STYLE, new IntPtr(style));
+                if (IntPtr.Size == 8)
+                {
+                    SetWindowLongPtr(hwnd, GWL_STYLE, new IntPtr(style));
+                }
+                else
+                {
+                    SetWindowLong(hwnd, GWL_STYLE, (int)style);
+                }
             }
             catch (Exception ex)
             {

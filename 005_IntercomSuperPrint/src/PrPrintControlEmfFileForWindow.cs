@@ -39,10 +39,8 @@ namespace Intercom.SuperPrint
                 IsPrintProperty = System.Windows.DependencyProperty.Register("IsPrint", typeof(bool), typeof(PrPrintControlEmfFileForWindow),
                     new PropertyMetadata(true, OnIsPrintChanged));
 
-                // Angle has no change callback, so changing it alone raises no PropertyChanged
-                // notice for "Angle".
                 AngleProperty = System.Windows.DependencyProperty.Register("Angle", typeof(int), typeof(PrPrintControlEmfFileForWindow),
-                    new PropertyMetadata(0));
+                    new PropertyMetadata(0, OnAngleChanged));
             }
             catch (System.Exception ex)
             {
@@ -179,7 +177,19 @@ namespace Intercom.SuperPrint
             get { return (bool)this.GetValue(IsPrintProperty); }
             set { this.SetValue(IsPrintProperty, value); }
         }
-        
+
+        private static void OnAngleChanged(System.Windows.DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            try
+            {
+                (obj as PrPrintControlEmfFileForWindow).OnPropertyChanged("Angle");
+            }
+            catch
+            {
+                // 処理なし
+            }
+        }
+
         public int Angle
         {
             get { return (int)this.GetValue(AngleProperty); }

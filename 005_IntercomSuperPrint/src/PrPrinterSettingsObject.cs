@@ -70,8 +70,9 @@ namespace Intercom.SuperPrint {
 			// The stored PrPrinterSettings is refreshed from the seven bound fields each time it
 			// is read. Callers always see the on-screen values.
 			get {
-				// The returned object is the stored instance itself, mutated in place.
-				PrPrinterSettings setting = GetValue (PSPrinterSettingsProperty) as PrPrinterSettings;
+				// The returned object is the stored instance itself, mutated in place, or a new one
+				// while none is stored.
+				PrPrinterSettings setting = GetValue (PSPrinterSettingsProperty) as PrPrinterSettings ?? new PrPrinterSettings ();
 				setting.PortraitLongSideReverseMode = PSPortraitLongSideReverseMode;
 				setting.PortraitShortSideReverseMode = PSPortraitShortSideReverseMode;
 				setting.LandscapeLongSideReverseMode = PSLandscapeLongSideReverseMode;

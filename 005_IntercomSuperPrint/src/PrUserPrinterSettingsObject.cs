@@ -33,7 +33,7 @@ namespace Intercom.SuperPrint {
 				UserPrinterSettingsProperty = DependencyProperty.Register ("UserPrinterSettings", typeof (PrUserPrinterSettings), typeof (PrUserPrinterSettingsObject), new PropertyMetadata (null, new PropertyChangedCallback (OnUserPrinterSettingsChanged)));
 				// Defaults apply until the holder is assigned: scaling on, rate 25, method 0,
 				// colour on, simplex, no booklet, long-edge binding.
-				UPSEconomizeEnabledProperty = DependencyProperty.Register ("UPSEconomizeEnablde", typeof (Boolean), typeof (PrUserPrinterSettingsObject), new PropertyMetadata (true, new PropertyChangedCallback (OnUPSEconomizeEnabledChanged)));
+				UPSEconomizeEnabledProperty = DependencyProperty.Register ("UPSEconomizeEnabled", typeof (Boolean), typeof (PrUserPrinterSettingsObject), new PropertyMetadata (true, new PropertyChangedCallback (OnUPSEconomizeEnabledChanged)));
 				UPSEconomizeRateProperty = DependencyProperty.Register ("UPSEconomizeRate", typeof (Int32), typeof (PrUserPrinterSettingsObject), new PropertyMetadata (25, new PropertyChangedCallback (OnUPSEconomizeRateChanged)));
 				UPSSavingMethodProperty = DependencyProperty.Register ("UPSSavingMethod", typeof (Int32), typeof (PrUserPrinterSettingsObject), new PropertyMetadata (0, new PropertyChangedCallback (OnUPSSavingMethodChanged)));
 				UPSColorFlagProperty = DependencyProperty.Register ("UPSColorFlag", typeof (Boolean), typeof (PrUserPrinterSettingsObject), new PropertyMetadata (true, new PropertyChangedCallback (OnUPSColorFlagChanged)));
@@ -69,8 +69,9 @@ namespace Intercom.SuperPrint {
 			// written into it. Edits made through the bound fields therefore reach the caller
 			// without a separate commit step.
 			get {
-				// The same instance is mutated and returned each time, not a copy.
-				PrUserPrinterSettings setting = GetValue (UserPrinterSettingsProperty) as PrUserPrinterSettings;
+				// The same instance is mutated and returned each time, not a copy; a new one while
+				// none is stored.
+				PrUserPrinterSettings setting = GetValue (UserPrinterSettingsProperty) as PrUserPrinterSettings ?? new PrUserPrinterSettings ();
 				setting.SaveRate = UPSEconomizeRate;
 				setting.Enabled = UPSEconomizeEnabled;
 				setting.ColorFlag = UPSColorFlag;

@@ -108,17 +108,17 @@ namespace Intercom.SuperPrint
 						{
 							// An embedded value of 0 means page-unit output. Any nonzero value
 							// means part-unit (collated) output.
-							mnuPageUnit.IsCheckable = nValue == 0;
-							mnuPartUnit.IsCheckable = nValue != 0;
+							mnuPageUnit.IsChecked = nValue == 0;
+							mnuPartUnit.IsChecked = nValue != 0;
 						}
 						else if (!InkSaverParameterReceived) {
-							mnuPageUnit.IsCheckable = !bolCollate;
-							mnuPartUnit.IsCheckable = bolCollate;
+							mnuPageUnit.IsChecked = !bolCollate;
+							mnuPartUnit.IsChecked = bolCollate;
 						}
 
 						// Collate is taken from the menu state. If neither branch above ran, the
 						// menu keeps its earlier state and Collate follows it.
-						m_UserSettings.Collate = !mnuPageUnit.IsCheckable;
+						m_UserSettings.Collate = !mnuPageUnit.IsChecked;
 
 						// 節約設定の読み込み
 						if (PrIS3Library.IsIS3Applicable(m_UserSettings.PrinterName) && PrIS3Library.ISCI_GetEmbededLong(4, out nValue) == PrIS3Library.ErrorCode.ISCIERR_SUCCESS)
@@ -430,9 +430,10 @@ namespace Intercom.SuperPrint
 						m_strBeforeSelectedPrinterName = PrIS3Library.GetDefaultPrinter(m_UserSettings.PrinterName);
 						SetPrinterName(ref m_strBeforeSelectedPrinterName, _bolIsLoad);
 
+						bool bolIsChanged = m_strBeforeSelectedPrinterName != m_UserSettings.PrinterName;
 						m_UserSettings.PrinterName = m_strBeforeSelectedPrinterName;
 
-						if (m_strBeforeSelectedPrinterName != m_UserSettings.PrinterName)
+						if (bolIsChanged)
 						{
 							FitPreviewZoom();
 						}

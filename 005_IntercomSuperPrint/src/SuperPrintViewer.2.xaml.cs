@@ -642,14 +642,14 @@ namespace Intercom.SuperPrint
                         qp.SetPrecision(2);
                         qp.SetJPEGQuality(1);
 
-                        // The per-sheet names are used only for the overwrite check. The PDF
-                        // itself is saved once, to the chosen path.
+                        // The PDF is saved once, to the chosen path, so only the first sheet checks
+                        // for an existing file.
                         string _strSaveFilePath = (i == 0 ? _strFilePath : string.Format("{0}_{1}{2}", _strBaseFileNameNoExt, i + 1, _strBaseExt));
 
                         if (_type != ePrExportOperationType.AllOverwrite)
                         {
                             _type = ePrExportOperationType.Export;
-                            if (File.Exists(_strSaveFilePath))
+                            if (i == 0 && File.Exists(_strSaveFilePath))
                             {
                                 Dispatcher.Invoke(_act ?? (_act = new Action(() =>
                                 {
@@ -674,7 +674,8 @@ namespace Intercom.SuperPrint
                             }
                         }
 
-                        if (_type == ePrExportOperationType.Cancel)
+                        // Skipping the one file leaves it as it is, the same as cancelling.
+                        if (_type == ePrExportOperationType.Cancel || _type == ePrExportOperationType.SaveButSkip)
                         {
                             break;
                         }
@@ -714,10 +715,13 @@ namespace Intercom.SuperPrint
                         })));
                     }
 
-                    // The document is compressed and saved only after the loop. A cancel part-way
-                    // still saves the pages added so far.
-                    qp.CompressContent();
-                    qp.SaveToFile(_strFilePath);
+                    // The document is compressed and saved only after the loop, and only when a
+                    // sheet was drawn, so a cancelled or skipped file is left untouched.
+                    if (_bolIsSaved)
+                    {
+                        qp.CompressContent();
+                        qp.SaveToFile(_strFilePath);
+                    }
                     qp.RemoveDocument(pdflibrary);
 
                     this.Dispatcher.Invoke(new Action(() =>
@@ -801,7 +805,7 @@ namespace Intercom.SuperPrint
 
         /// <summary>
         /// Saves only the current preview as one image file. The format comes from the path's
-        /// extension, through Bitmap.Save.
+        /// extension, through GetImageFormat.
         /// </summary>
         void ExportPreviewImageProc(object _obj)
         {
@@ -816,6 +820,7 @@ namespace Intercom.SuperPrint
                     SetCursor(Cursors.Wait);
 
                     PrPrintControlData _data = null;
+                    Exception _errInvoke = null;
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         try
@@ -843,10 +848,16 @@ namespace Intercom.SuperPrint
 
                             _data = GetPreviewPrintControlData(false, true, false);
                         }
-                        catch
+                        catch (Exception _err)
                         {
+                            _errInvoke = _err;
                         }
                     }));
+
+                    if (_errInvoke != null)
+                    {
+                        throw _errInvoke;
+                    }
 
                     using (Bitmap _imgExport = CreatePreviewBmp(_data, true, false, true, true))
                     {
@@ -856,7 +867,7 @@ namespace Intercom.SuperPrint
                         {
                             throw new Exception("保存するイメージが作成できませんでした。");
                         }
-                        _imgExport.Save(_strFilePath);
+                        _imgExport.Save(_strFilePath, GetImageFormat(_strFilePath));
                     }
 
                     this.Dispatcher.Invoke(new Action(() =>
@@ -957,7 +968,7 @@ namespace Intercom.SuperPrint
                 strRet += string.Format("{0} ファイル ({1})|{1}|", codecInfo.FormatDescription, codecInfo.FilenameExtension.Split(';')[0].ToLower());
                 if (bolPngSearch)
                 {
-                    if (codecInfo.FilenameExtension.ToLower() == ".png")
+                    if (codecInfo.FilenameExtension.ToLower() == "*.png")
                     {
                         bolPngSearch = false;
                     }
@@ -991,7 +1002,7 @@ namespace Intercom.SuperPrint
                 strRet += string.Format("|{0} ファイル ({1})|{1}", codecInfo.FormatDescription, codecInfo.FilenameExtension.Split(';')[0].ToLower());
                 if (bolPngSearch)
                 {
-                    if (codecInfo.FilenameExtension.ToLower() == ".png")
+                    if (codecInfo.FilenameExtension.ToLower() == "*.png")
                     {
                         bolPngSearch = false;
                     }

@@ -387,7 +387,7 @@ namespace Intercom.SuperPrint
                 {
                     _objUS.ZoomMode = 2;
                 }
-                _objUS.Collate              = mnuPartUnit.IsCheckable;
+                _objUS.Collate              = mnuPartUnit.IsChecked;
                 _objUS.LastSavedFolder      = m_UserSettings.LastSavedFolder;
 
                 SaveSettings(m_speUserSettings, _objUS);
@@ -495,10 +495,6 @@ namespace Intercom.SuperPrint
                         _err = e;
                     }
                 };
-            if (_err != null)
-            {
-                throw _err;
-            }
             // Runs inline on the UI thread, otherwise marshals to this window's Dispatcher.
             if ((Application.Current != null) && Application.Current.Dispatcher.CheckAccess())
             {
@@ -507,6 +503,10 @@ namespace Intercom.SuperPrint
             else
             {
                 this.Dispatcher.Invoke(actAction);
+            }
+            if (_err != null)
+            {
+                throw _err;
             }
             SaveSettings(m_spePrinterSettings, _objPS, _strPrinterName);
         }
@@ -861,7 +861,7 @@ namespace Intercom.SuperPrint
                         _data.BookletMode = BookletMode;
                         _data.IsAlloc4Horizontal = IsAlloc4Horizontal;
                         _data.Copies = (short)numPrintCount.Value;
-                        _data.Collate = mnuPartUnit.IsCheckable;
+                        _data.Collate = mnuPartUnit.IsChecked;
                         _data.BorderLineFlag = (IsEnabledBorderLine && BorderLineMode != 0) ? 1 : 0;
                         _data.DuplexFlag = DuplexFlag;
                         _data.UserPrinterSetting.ColorFlag = ColorFlag;

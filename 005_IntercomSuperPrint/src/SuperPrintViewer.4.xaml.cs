@@ -315,8 +315,8 @@ namespace Intercom.SuperPrint
 
                         ReversePreview();
 
-                        (cmbPrintDirection.Items[0] as MenuItem).IsCheckable = !value;
-                        (cmbPrintDirection.Items[1] as MenuItem).IsCheckable = value;
+                        (cmbPrintDirection.Items[0] as MenuItem).IsChecked = !value;
+                        (cmbPrintDirection.Items[1] as MenuItem).IsChecked = value;
                     }
                     catch (Exception ex)
                     {

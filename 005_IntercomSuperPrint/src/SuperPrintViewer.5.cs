@@ -124,8 +124,8 @@ namespace Intercom.SuperPrint
                 // The two menu items act as a radio pair: picking the part-unit item turns on
                 // collation, and picking the page-unit item turns it off.
                 bool bolIsPartUnit = (sender as MenuItem) == mnuPartUnit;
-                mnuPageUnit.IsCheckable = !bolIsPartUnit;
-                mnuPartUnit.IsCheckable = bolIsPartUnit;
+                mnuPageUnit.IsChecked = !bolIsPartUnit;
+                mnuPartUnit.IsChecked = bolIsPartUnit;
                 m_UserSettings.Collate = bolIsPartUnit;
             }
             catch { }
@@ -662,7 +662,10 @@ namespace Intercom.SuperPrint
                     // letting ShowHelp fail.
                     throw new Exception(Path.GetFileName(_strFuncPath) + " が見つかりませんでした。");
                 }
-                System.Windows.Forms.Help.ShowHelp(new System.Windows.Forms.Control(), _strFuncPath);
+                using (System.Windows.Forms.Control ctlHelpParent = new System.Windows.Forms.Control())
+                {
+                    System.Windows.Forms.Help.ShowHelp(ctlHelpParent, _strFuncPath);
+                }
             }
             catch (Exception ex)
             {

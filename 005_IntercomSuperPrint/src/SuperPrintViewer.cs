@@ -432,7 +432,7 @@ namespace Intercom.SuperPrint {
                                                     string strBeforePrinterName = m_UserSettings.PrinterName;
                                                     // LoadPrinters returning false skips the wake-up for
                                                     // this request.
-                                                    _bolContinue = !LoadPrinters(true);
+                                                    _bolContinue |= !LoadPrinters(true);
                                             _bolLoadedPrinters = true;
                                                     // Shows the print message only when no printer had
                                                     // been chosen before and the reload just picked one.

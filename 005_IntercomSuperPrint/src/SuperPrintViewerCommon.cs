@@ -253,12 +253,13 @@ namespace Intercom.SuperPrint
 					case 0:
 						break;
 
-					// Only 90 and 270 rotate the bitmap. Every other value leaves it unrotated.
+					// 90, 180 and 270 rotate the bitmap. Every other value leaves it unrotated.
 					case 90:
 						bmp.RotateFlip(RotateFlipType.Rotate90FlipNone);
 						break;
 
 					case 180:
+						bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
 						break;
 
 					case 270:
@@ -492,7 +493,7 @@ namespace Intercom.SuperPrint
 		/// <returns>プレビュー</returns>
 		public Bitmap CreatePreview(List<int> _lstDrawEmfIdxes, int _intPageNum, int _intStartEmfIdx, bool _bolIsReflectSavingRate2Preview)	//※_bolIsReflectSavingRate2Previewはvue4からの引継ぎです。
 		{
-			return (CreatePreview(_lstDrawEmfIdxes, _intPageNum, _intStartEmfIdx, true, false));
+			return (CreatePreview(_lstDrawEmfIdxes, _intPageNum, _intStartEmfIdx, _bolIsReflectSavingRate2Preview, false));
 		}
 		/// <summary>
 		/// プレビュー画像の作成

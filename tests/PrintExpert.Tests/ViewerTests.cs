@@ -58,4 +58,12 @@ public class ViewerTests
         Assert.True(processed.IsProcessedID("/emf/job"));
         Assert.False(processed.IsProcessedID("/EMF/job"));
     }
+
+    [Fact]
+    public void PrinterSettingsReadBeforeAnyAreLoaded()
+    {
+        var bound = new PrPrinterSettingsObject();
+        Assert.Equal(25, bound.PSPrinterSettings.EconomizeRate);
+        Assert.Equal(25, new PrUserPrinterSettingsObject().UserPrinterSettings.SaveRate);
+    }
 }
