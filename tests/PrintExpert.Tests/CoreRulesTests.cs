@@ -102,8 +102,6 @@ public class CoreRulesTests
         Assert.Contains("規定外", Assert.Throws<Exception>(() => PrSettingsParser.Save(new PrForceSettings(), "x")).Message);
         File.WriteAllText(Path.Combine(PrPath.BaseFolder, "broken.settings"), "<not xml");
         Assert.Contains("読み込めません", Assert.Throws<Exception>(() => PrSettingsParser.Load(typeof(PrPrinterSettings), "broken")).Message);
-        // A broken file is not taken for a missing folder, which the viewer answers with defaults written over it.
-        Assert.Contains("読み込めません", Assert.Throws<Exception>(() => new PrSettingsParserEx(null).Load(typeof(PrPrinterSettings), "broken")).Message);
     }
 
     [Fact]

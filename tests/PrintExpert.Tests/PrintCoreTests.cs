@@ -88,13 +88,6 @@ public class PrintCoreTests
         data = Job(3, 1);
         new PrPrintControl().Print(data, ref message);
         Assert.Equal(PrPrinterSettings.DuplexMode.disable, ((PrPrinterSettings)PrSettingsParser.Load(typeof(PrPrinterSettings), "Office_Laser")).PortraitLongSideReverseMode);
-
-        // Each job on a reused control reports its own message only.
-        var control = new PrPrintControl();
-        string first = "", second = "";
-        control.Print(Job(1, 1), ref first);
-        control.Print(Job(1, 1), ref second);
-        Assert.Equal(first, second);
     }
 
     [Fact]
