@@ -208,7 +208,7 @@ namespace Intercom.SuperPrint {
                     "存在しないフォルダーに対してファイルの読み込みが指定されました。\r\n" +
                     _type.ToString() + "\r\n" + ex.Message);
             } catch (Exception ex) {
-                throw new Exception(
+                throw new DirectoryNotFoundException(
                     "設定ファイルが読み込めません。\r\n" +
                     _type.ToString() + "\r\n" + ex.Message);
             } finally {
