@@ -35,7 +35,7 @@ static class TestEnv
     public static void Installed()
     {
         Directory.CreateDirectory(PrPath.BaseFolder);
-        File.Copy(Path.Combine(Repo, "006_IntercomSuperPrint", "AgentSetting.ini"), AgentIni, true);
+        File.Copy(Path.Combine(Repo, "SuperPrint", "AgentSetting.ini"), AgentIni, true);
         PrAPI.WritePrivateProfileString("SystemSetting", "InstalledFolder", AppDomain.CurrentDomain.BaseDirectory, AgentIni);
     }
 
