@@ -207,7 +207,7 @@ namespace Intercom.SuperPrint
                 foreach (String lTmpPrinterName in PrinterSettings.InstalledPrinters)
                 {
                     // Exclude my virtual printers
-                    if ((lTmpPrinterName != "用紙削減印刷（Print Expert）") && (lTmpPrinterName != "らくちん削減印刷（InkSaver）"))
+                    if ((lTmpPrinterName != PrDefine.PRINTERDRIVERNAME) && (lTmpPrinterName != PrDefine.ISPRINTERDRIVERNAME))
                     {
                         // A failure on one printer is logged as a warning and that printer is left
                         // out, so one bad queue does not empty the list.
@@ -262,7 +262,7 @@ namespace Intercom.SuperPrint
                 foreach (String lTmpPrinterName in PrinterSettings.InstalledPrinters)
                 {
                     // Exclude my virtual printers
-                    if ((lTmpPrinterName != "用紙削減印刷（Print Expert）") && (lTmpPrinterName != "らくちん削減印刷（InkSaver）"))
+                    if ((lTmpPrinterName != PrDefine.PRINTERDRIVERNAME) && (lTmpPrinterName != PrDefine.ISPRINTERDRIVERNAME))
                     {
                         try
                         {
@@ -332,7 +332,7 @@ namespace Intercom.SuperPrint
             //Windowsの既定値に登録されている物が最優先
             string lTmpWindowsDefault = (new PrinterSettings()).PrinterName;
             // The paper-saving virtual printer is never returned as the Windows default.
-            if (lTmpWindowsDefault == "用紙削減印刷（Print Expert）")
+            if (lTmpWindowsDefault == PrDefine.PRINTERDRIVERNAME)
             {
                 lTmpWindowsDefault = "";
             }
@@ -367,8 +367,7 @@ namespace Intercom.SuperPrint
         {
             try
             {
-                PRINTERTYPE lTmpInitPrinterType = ISCI_GetPrinterType(_printer);
-                return lTmpInitPrinterType;
+                return ISCI_GetPrinterType(_printer);
             }
             catch (Exception lEx)
             {
@@ -789,9 +788,7 @@ namespace Intercom.SuperPrint
         internal static bool SetSaveSettings(bool inSave)
         {
             bool bRtn = false;
-            // ErrorCode.ISCIERR_SUCCESS is the first enum member and so equals 0; this comparison
-            // is the same as checking for success.
-            if(ISCI_SetSaveSettings(inSave) == 0)
+            if(ISCI_SetSaveSettings(inSave) == ErrorCode.ISCIERR_SUCCESS)
             {
                 bRtn = true;
             }

@@ -521,15 +521,15 @@ namespace Intercom.SuperPrint
                     Debug.WriteLine(DateTime.Now.ToLongTimeString());
 
                     // PassThroughModeの時は帳合データが除外されている
-                    int m_intPassThroughModeEmfCount = this.m_data.EmfFiles.Count;
+                    int intPassThroughModeEmfCount = this.m_data.EmfFiles.Count;
                     foreach (PrPrintControlEmfFile emfTmp in this.m_data.EmfFiles)
                     {
                         if (emfTmp.isInsertPage)
-                            m_intPassThroughModeEmfCount--;
+                            intPassThroughModeEmfCount--;
                     }
                     // The array is sized to the non-insert count first, so the loop below fills
                     // every slot exactly once and never writes past the end.
-                    this.m_OutputEmfIndex = new int[m_intPassThroughModeEmfCount];
+                    this.m_OutputEmfIndex = new int[intPassThroughModeEmfCount];
 
                     Debug.WriteLine("--計算終了--");
                     Debug.WriteLine(DateTime.Now.ToLongTimeString());
@@ -804,11 +804,11 @@ namespace Intercom.SuperPrint
                         // Temporary settings are cleared before this job's values are written, so
                         // nothing left from an earlier job carries over.
                         PrIS3Library.ISCI_ClearTemporarySettings();
-                        PrIS3Library.SetEnablePrinter("SETTINGS\\TEMPORARY", m_data.UserPrinterSetting.Enabled);
-                        PrIS3Library.SetEconomizeRate("SETTINGS\\TEMPORARY", m_data.UserPrinterSetting.SaveRate);
-                        PrIS3Library.SetSavingMethod("SETTINGS\\TEMPORARY", m_data.UserPrinterSetting.SavingMethod);
+                        PrIS3Library.SetEnablePrinter(PrIS3Library.ISCI_SETTINGS_TEMPORARY, m_data.UserPrinterSetting.Enabled);
+                        PrIS3Library.SetEconomizeRate(PrIS3Library.ISCI_SETTINGS_TEMPORARY, m_data.UserPrinterSetting.SaveRate);
+                        PrIS3Library.SetSavingMethod(PrIS3Library.ISCI_SETTINGS_TEMPORARY, m_data.UserPrinterSetting.SavingMethod);
                         // モノクロをしていた場合
-                        PrIS3Library.SetMonochromeMode("SETTINGS\\TEMPORARY", !m_data.UserPrinterSetting.ColorFlag);
+                        PrIS3Library.SetMonochromeMode(PrIS3Library.ISCI_SETTINGS_TEMPORARY, !m_data.UserPrinterSetting.ColorFlag);
 
                         PrIS3Library.SetSaveSettings(this.m_data.SaveSettings);
                         //-->>
@@ -1028,7 +1028,7 @@ namespace Intercom.SuperPrint
                                     else
                                     {
                                         rectEmfImageDraw = new RectangleF(0.0f, 0.0f,
-                                                                        (float)metaFileEmf.Width, (float)metaFileEmf.Height);
+                                                                        metaFileEmf.Width, metaFileEmf.Height);
                                     }
                                     //-->> Bug_20081003 ワンセグ対策
                                     // BUG_20081003 <<
@@ -1086,16 +1086,16 @@ namespace Intercom.SuperPrint
                         // draw_i is the number of cells used on this sheet, including empty ones,
                         // so divider lines follow the cells actually filled.
                         List<PrLinePoint> drawLine = this.m_proc.GetBorderLines(draw_i);
-                        Pen lineColor = null;
+                        Pen linePen = null;
                         if (!this.m_data.UserPrinterSetting.ColorFlag)
                         {
                             // Without colour the divider colour is turned grey here, because lines
                             // are not passed through the image colour matrix.
-                            lineColor = new Pen(this.mf_ConvertMonotoneColor(this.m_data.BorderLineColor), 1.0f);
+                            linePen = new Pen(this.mf_ConvertMonotoneColor(this.m_data.BorderLineColor), 1.0f);
                         }
                         else
                         {
-                            lineColor = new Pen(this.m_data.BorderLineColor, 1.0f);
+                            linePen = new Pen(this.m_data.BorderLineColor, 1.0f);
                         }
                         foreach (PrLinePoint linePt in drawLine)
                         {
@@ -1104,17 +1104,17 @@ namespace Intercom.SuperPrint
                             // rectangle.
                             if (linePt.startPoint.X == linePt.endPoint.X || linePt.startPoint.Y == linePt.endPoint.Y)
                             {
-                                e.Graphics.DrawLine(lineColor, linePt.startPoint, linePt.endPoint);
+                                e.Graphics.DrawLine(linePen, linePt.startPoint, linePt.endPoint);
                             }
                             else
                             {
-                                e.Graphics.DrawRectangle(lineColor, linePt.startPoint.X,
+                                e.Graphics.DrawRectangle(linePen, linePt.startPoint.X,
                                                             linePt.startPoint.Y,
                                                             linePt.endPoint.X - linePt.startPoint.X,
                                                             linePt.endPoint.Y - linePt.startPoint.Y);
                             }
                         }
-                        lineColor.Dispose();
+                        linePen.Dispose();
                     }
                     catch (Exception ex)
                     {

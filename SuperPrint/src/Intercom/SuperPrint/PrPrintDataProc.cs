@@ -1346,12 +1346,12 @@ namespace Intercom.SuperPrint
                 if( aspectPageRate > aspectMetafileRate )
                 {
                     rSize.Width = (float)( _pageSize.Height * aspectMetafileRate );
-                    rSize.Height = (float)_pageSize.Height;
+                    rSize.Height = _pageSize.Height;
                 }
                 else
                 {
                     rSize.Height = (float)( _pageSize.Width / aspectMetafileRate );
-                    rSize.Width = (float)_pageSize.Width;
+                    rSize.Width = _pageSize.Width;
                 }
             }
             else
@@ -2010,8 +2010,8 @@ namespace Intercom.SuperPrint
             // height. Both axes are then multiplied by 0.72, so with a height of 1100, an input of
             // (100,100) becomes (72,720).
             outPos.Y = pageSize.Height - inPos.Y;
-            outPos.X = (float)( outPos.X * 0.72F );
-            outPos.Y = (float)( outPos.Y * 0.72F );
+            outPos.X = outPos.X * 0.72F;
+            outPos.Y = outPos.Y * 0.72F;
 
             return ( outPos );
         }
@@ -2040,10 +2040,10 @@ namespace Intercom.SuperPrint
             // Only the top edge is flipped, so the rectangle's Y becomes the distance of its top
             // from the bottom. Width and height are scaled but not moved.
             outRect.Y = pageSize.Height - inRect.Y;
-            outRect.X = (float)( outRect.X * 0.72F );
-            outRect.Y = (float)( outRect.Y * 0.72F );
-            outRect.Width = (float)( outRect.Width * 0.72F );
-            outRect.Height = (float)( outRect.Height * 0.72F );
+            outRect.X = outRect.X * 0.72F;
+            outRect.Y = outRect.Y * 0.72F;
+            outRect.Width = outRect.Width * 0.72F;
+            outRect.Height = outRect.Height * 0.72F;
 
             return ( outRect );
         }
