@@ -135,29 +135,29 @@ namespace Intercom.SuperPrint
                 if (m_deletelog == true)
                 {
                     // EMFｷｬｯｼｭﾌｫﾙﾀﾞ
-                    string tempfolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\EMF";
-                    DeleteFolder(tempfolder);
+                    string emfCacheFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\EMF";
+                    DeleteFolder(emfCacheFolder);
 
                     // 監視フォルダ
-                    StringBuilder shaerdEmfBuilder = new StringBuilder(260);
+                    StringBuilder sharedEmfBuilder = new StringBuilder(260);
                     string agentSetting = Path.Combine(PrPath.BaseFolder, "AgentSetting.ini");
-                    PrAPI.GetPrivateProfileString("SystemSetting", "EmfFolder", "", shaerdEmfBuilder, (uint)260, agentSetting);
+                    PrAPI.GetPrivateProfileString("SystemSetting", "EmfFolder", "", sharedEmfBuilder, 260, agentSetting);
                     // AgentSetting.ini は一般ユーザーも書き換えられるため、ベースフォルダ下の監視フォルダだけを削除する
-                    if (shaerdEmfBuilder.Length > 0 && Path.GetFullPath(shaerdEmfBuilder.ToString()).StartsWith(Path.GetFullPath(PrPath.BaseFolder) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    if (sharedEmfBuilder.Length > 0 && Path.GetFullPath(sharedEmfBuilder.ToString()).StartsWith(Path.GetFullPath(PrPath.BaseFolder) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
-                        DeleteEmfFileAndFolder(shaerdEmfBuilder.ToString());
-                        OutputLog(string.Format("DeleteEmfFileAndFolder(\"{0}\") - Success", shaerdEmfBuilder.ToString()));
+                        DeleteEmfFileAndFolder(sharedEmfBuilder.ToString());
+                        OutputLog(string.Format("DeleteEmfFileAndFolder(\"{0}\") - Success", sharedEmfBuilder.ToString()));
                     }
 
                     // Temporaryフォルダ
-                    string tempfolder2 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\Temporary";
-                    DeleteFolder(tempfolder2);
-                    OutputLog(string.Format("DeleteFolder(\"{0}\") - Success", tempfolder2));
+                    string temporaryFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\Temporary";
+                    DeleteFolder(temporaryFolder);
+                    OutputLog(string.Format("DeleteFolder(\"{0}\") - Success", temporaryFolder));
 
                     // Usersフォルダ
-                    string tempfolder3 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\Users";
-                    DeleteFolder(tempfolder3);
-                    OutputLog(string.Format("DeleteFolder(\"{0}\") - Success", tempfolder3));
+                    string usersFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MelvoFen\PrintExpert\Users";
+                    DeleteFolder(usersFolder);
+                    OutputLog(string.Format("DeleteFolder(\"{0}\") - Success", usersFolder));
 
                     outputDebugString(string.Format("ファイル削除処理が完了しました。"));
                 }
