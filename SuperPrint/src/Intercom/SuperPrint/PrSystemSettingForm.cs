@@ -224,14 +224,14 @@ namespace Intercom.SuperPrint
         /// <param name="e"></param>
         private void PrSettingForm_Load(object sender, EventArgs e)
         {
-            PrAgentSettings m_AgentSettings;
-            PrUserSettings m_UserSettings;
+            PrAgentSettings agentSettings;
+            PrUserSettings userSettings;
 
             try
             {
                 //---------------------
                 //ParseSetting
-                m_AgentSettings = new PrAgentSettings();
+                agentSettings = new PrAgentSettings();
                 if (this.m_speUserSettings == null)
                 {
                     this.m_speUserSettings = new PrSettingsParserEx(new XmlSerializer(typeof(PrUserSettings)));
@@ -239,17 +239,17 @@ namespace Intercom.SuperPrint
                 // Preview resolution, toner-saving reflection and auto-disable come from the user
                 // settings file, while the folder, monochrome flag and printer check come from the
                 // agent settings.
-                m_UserSettings = this.m_speUserSettings.Load(typeof(PrUserSettings)) as PrUserSettings;
+                userSettings = this.m_speUserSettings.Load(typeof(PrUserSettings)) as PrUserSettings;
 
                 //---------------------
                 //Initialize components
-                this.txtEmfFolderPath.Text = m_AgentSettings.EmfFolder;
+                this.txtEmfFolderPath.Text = agentSettings.EmfFolder;
 
-                this.m_fltPreviewResolution = m_UserSettings.PreviewResolution;
-                this.m_bolMonochromePreviewFlag = m_AgentSettings.MonochromePreviewFlag;
-				this.m_bolIsReflectSavingRate2Preview = m_UserSettings.IsReflectSavingRate2Preview;
-                this.m_bolEnablePrinterAbility = m_AgentSettings.EnablePrinterAbility;
-                this.m_bolIsAutoChangeDisablePrintedPage = m_UserSettings.IsAutoChangeDisablePrintedPage;
+                this.m_fltPreviewResolution = userSettings.PreviewResolution;
+                this.m_bolMonochromePreviewFlag = agentSettings.MonochromePreviewFlag;
+				this.m_bolIsReflectSavingRate2Preview = userSettings.IsReflectSavingRate2Preview;
+                this.m_bolEnablePrinterAbility = agentSettings.EnablePrinterAbility;
+                this.m_bolIsAutoChangeDisablePrintedPage = userSettings.IsAutoChangeDisablePrintedPage;
 
                 // The preset is inferred from the stored values. Anything that matches none of the
                 // three presets is shown as the custom entry at index 3.
@@ -492,25 +492,25 @@ namespace Intercom.SuperPrint
                 this.GetSettings(this.cmbSettingType.SelectedIndex, ref fltPreviewResolution, ref bolMonochromePreviewFlag, ref bolIsReflectSavingRate2Preview, ref bolEnablePrinterAbility, ref bolIsAutoChangeDisablePrintedPage);
 
                 // 詳細設定用フォーム
-                using (PrSystemDetailSettingForm speSetting = new PrSystemDetailSettingForm((this.cmbSettingType.SelectedIndex == 3), fltPreviewResolution, bolMonochromePreviewFlag, bolIsReflectSavingRate2Preview, bolEnablePrinterAbility, bolIsAutoChangeDisablePrintedPage))
+                using (PrSystemDetailSettingForm detailSettingForm = new PrSystemDetailSettingForm((this.cmbSettingType.SelectedIndex == 3), fltPreviewResolution, bolMonochromePreviewFlag, bolIsReflectSavingRate2Preview, bolEnablePrinterAbility, bolIsAutoChangeDisablePrintedPage))
                 {
-                    speSetting.ShowDialog(this);
+                    detailSettingForm.ShowDialog(this);
 
-                    if (speSetting.ClickOK == true)
+                    if (detailSettingForm.ClickOK == true)
                     {
                         // If the user presses OK without changing anything, the current selection
                         // is kept, including a selected preset.
-                        if (fltPreviewResolution != speSetting.PreviewResolution ||
-                            bolMonochromePreviewFlag != speSetting.MonochromePreviewFlag ||
-                            bolIsReflectSavingRate2Preview != speSetting.IsReflectSavingRate2Preview ||
-                            bolEnablePrinterAbility != speSetting.EnablePrinterAbility ||
-                            bolIsAutoChangeDisablePrintedPage != speSetting.IsAutoChangeDisablePrintedPage)
+                        if (fltPreviewResolution != detailSettingForm.PreviewResolution ||
+                            bolMonochromePreviewFlag != detailSettingForm.MonochromePreviewFlag ||
+                            bolIsReflectSavingRate2Preview != detailSettingForm.IsReflectSavingRate2Preview ||
+                            bolEnablePrinterAbility != detailSettingForm.EnablePrinterAbility ||
+                            bolIsAutoChangeDisablePrintedPage != detailSettingForm.IsAutoChangeDisablePrintedPage)
                         {
-                            this.m_fltPreviewResolution = speSetting.PreviewResolution;
-                            this.m_bolMonochromePreviewFlag = speSetting.MonochromePreviewFlag;
-                            this.m_bolIsReflectSavingRate2Preview = speSetting.IsReflectSavingRate2Preview;
-                            this.m_bolEnablePrinterAbility = speSetting.EnablePrinterAbility;
-                            this.m_bolIsAutoChangeDisablePrintedPage = speSetting.IsAutoChangeDisablePrintedPage;
+                            this.m_fltPreviewResolution = detailSettingForm.PreviewResolution;
+                            this.m_bolMonochromePreviewFlag = detailSettingForm.MonochromePreviewFlag;
+                            this.m_bolIsReflectSavingRate2Preview = detailSettingForm.IsReflectSavingRate2Preview;
+                            this.m_bolEnablePrinterAbility = detailSettingForm.EnablePrinterAbility;
+                            this.m_bolIsAutoChangeDisablePrintedPage = detailSettingForm.IsAutoChangeDisablePrintedPage;
 
                             // BeginUpdate suppresses combo redraw while items change. The matching
                             // EndUpdate is in finally, so it still runs if an exception occurs. It
