@@ -71,7 +71,7 @@ namespace Intercom.SuperPrint
                 // The same type lock as mf_Load keeps a save and a load from interleaving.
                 lock (typeof(PrAgentSettings))
                 {
-                    int templateMono = (MonochromePreviewFlag) ? 1 : 0;
+                    int monochromePreviewFlag = (MonochromePreviewFlag) ? 1 : 0;
                     int enablePrinterAbility = (this.EnablePrinterAbility) ? 1 : 0;
 
                     // A zero return means the write failed; the first failure stops the rest, so
@@ -89,7 +89,7 @@ namespace Intercom.SuperPrint
                         throw new Exception("テンポラリーファイルの出力先フォルダー情報が保存できません。");
                     }
                     // DebugTraceFlag and SendCommandLineTimeout are never written by Save.
-                    if (PrAPI.WritePrivateProfileString("SystemSetting", "MonochromePreviewFlag", templateMono.ToString(), this.m_path) == 0)
+                    if (PrAPI.WritePrivateProfileString("SystemSetting", "MonochromePreviewFlag", monochromePreviewFlag.ToString(), this.m_path) == 0)
                     {
                         throw new Exception("モノクロ表示設定が保存できません。");
                     }

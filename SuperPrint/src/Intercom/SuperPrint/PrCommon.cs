@@ -633,7 +633,7 @@ namespace Intercom.SuperPrint
                 foreach (ManagementObject item in printerCollection)
                 {
                     // インストールされているプリンターの中から自分（用紙削減印刷（Print Expert））を取得
-                    if ((string)(item["Name"]) == "用紙削減印刷（Print Expert）")
+                    if ((string)(item["Name"]) == PrDefine.PRINTERDRIVERNAME)
                     {
                         // 既定のプリンターにする
                         ManagementBaseObject mboRet = item.InvokeMethod("SetDefaultPrinter", null, null);
@@ -949,14 +949,14 @@ namespace Intercom.SuperPrint
             }
 
             // Rounds up: 5 printable pages with LayoutCount 2 give 3 sides. LayoutCount 0 throws.
-            int pageCountAWS = res / _data.LayoutCount;
+            int quotient = res / _data.LayoutCount;
             if ((res % _data.LayoutCount) != 0)
             {
-                res = pageCountAWS + 1;
+                res = quotient + 1;
             }
             else
             {
-                res = pageCountAWS;
+                res = quotient;
             }
 
             return res;
@@ -975,27 +975,27 @@ namespace Intercom.SuperPrint
 
             // The page count is divided by LayoutCount a second time, so 5 pages at layout 2 give
             // 3 then 2.
-            int pageCountAWS = res / _data.LayoutCount;
+            int quotient = res / _data.LayoutCount;
             if ((res % _data.LayoutCount) != 0)
             {
-                res = pageCountAWS + 1;
+                res = quotient + 1;
             }
             else
             {
-                res = pageCountAWS;
+                res = quotient;
             }
 
             if (_data.DuplexFlag)
             {
                 // Duplex halves the count rounding up, so 3 sheets become 2.
-                pageCountAWS = res / 2;
+                quotient = res / 2;
                 if ((res % 2) != 0)
                 {
-                    res = pageCountAWS + 1;
+                    res = quotient + 1;
                 }
                 else
                 {
-                    res = pageCountAWS;
+                    res = quotient;
                 }
             }
 

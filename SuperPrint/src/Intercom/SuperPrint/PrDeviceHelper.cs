@@ -9,11 +9,10 @@ namespace Intercom.SuperPrint
     {
         public static float GetDpi(PrDpiOrientation orientation)
         {
-            int pif = (int)orientation;
             using (PrDCSafeHandle dc = CreateDC("DISPLAY"))
             {
                 // An invalid DISPLAY context falls back to 96 dpi.
-                return (dc.IsInvalid) ? 96f : PrWin32API.GetDeviceCaps(dc, pif);
+                return (dc.IsInvalid) ? 96f : PrWin32API.GetDeviceCaps(dc, (int)orientation);
             }
         }
 
