@@ -345,11 +345,8 @@ namespace Intercom.SuperPrint
 
                     ePrExportOperationType _type = ePrExportOperationType.Export;
 
-                    Action _actProgress = null;
                     for (int i = 0; i < _intLoopCnt; i++)
                     {
-                        Action _act = null;
-                        
                         // The first sheet uses the chosen name, and later sheets get a one-based
                         // suffix. For example, out.png, then out_2.png, out_3.png.
                         string _strSaveFilePath = (i == 0 ? _strFilePath : string.Format("{0}_{1}{2}", _strBaseFileNameNoExt, i + 1, _strBaseExt));
@@ -361,7 +358,7 @@ namespace Intercom.SuperPrint
                             _type = ePrExportOperationType.Export;
                             if (File.Exists(_strSaveFilePath))
                             {
-                                Dispatcher.Invoke(_act ?? (_act = new Action(() =>
+                                Dispatcher.Invoke(new Action(() =>
                                 {
                                     // The type is set to AllOverwrite first and then replaced by
                                     // the dialog's result, either Cancel or the operation the user
@@ -382,7 +379,7 @@ namespace Intercom.SuperPrint
                                         _type = m_dlgProgress.ExOperateType;
                                     }
                                     m_dlgProgress.IsEnabledOverWriteAllBut = false;   //[全て上書き]を無効化
-                                })));
+                                }));
                             }
                         }
 
@@ -418,10 +415,7 @@ namespace Intercom.SuperPrint
                             }
                         }
 
-                        // The progress action is created once and reused. This works because the
-                        // for loop has a single i, so the delegate reads the current value each
-                        // time it runs.
-                        Dispatcher.Invoke(_actProgress ?? (_actProgress = new Action(() =>
+                        Dispatcher.Invoke(new Action(() =>
                         {
                             //進捗バー
                             m_dlgProgress.ProgressBarMaximum = _intLoopCnt;
@@ -433,7 +427,7 @@ namespace Intercom.SuperPrint
                             string _TimeInfo = string.Format("（残り時間 {0}秒）", _rmTime.Hours * 3600 + _rmTime.Minutes * 60 + _rmTime.Seconds);
                             m_dlgProgress.Text = string.Format("{0}\r\n{1}/{2} ページ目を保存中です。{3}\r\n最後のページを保存すると自動的に終了します。", _strMsg, i + 1, _intLoopCnt, _TimeInfo);
 
-                        })));
+                        }));
                     }
 
                     this.Dispatcher.Invoke(new Action(() =>
@@ -625,11 +619,8 @@ namespace Intercom.SuperPrint
 
                     ePrExportOperationType _type = ePrExportOperationType.Export;
 
-                    Action _actProgress = null;
                     for (int i = 0; i < _intLoopCnt; i++)
                     {
-                        Action _act = null;
-                        
                         // The new document already has a first page, so a page is only added from
                         // the second sheet onward.
                         if (i != 0)
@@ -651,7 +642,7 @@ namespace Intercom.SuperPrint
                             _type = ePrExportOperationType.Export;
                             if (i == 0 && File.Exists(_strSaveFilePath))
                             {
-                                Dispatcher.Invoke(_act ?? (_act = new Action(() =>
+                                Dispatcher.Invoke(new Action(() =>
                                 {
                                     _type = ePrExportOperationType.AllOverwrite;
  
@@ -670,7 +661,7 @@ namespace Intercom.SuperPrint
                                         _type = m_dlgProgress.ExOperateType;
                                     }
                                     m_dlgProgress.IsEnabledOverWriteAllBut = false;   //[全て上書き]を無効化
-                                })));
+                                }));
                             }
                         }
 
@@ -700,7 +691,7 @@ namespace Intercom.SuperPrint
                             _bolIsSaved = true;
                         }
 
-                        Dispatcher.Invoke(_actProgress ?? (_actProgress = new Action(() =>
+                        Dispatcher.Invoke(new Action(() =>
                         {
                             //進捗バー
                             m_dlgProgress.ProgressBarMaximum = _intLoopCnt;
@@ -712,7 +703,7 @@ namespace Intercom.SuperPrint
                             string _TimeInfo = string.Format("（残り時間 {0}秒）", _rmTime.Hours * 3600 + _rmTime.Minutes * 60 + _rmTime.Seconds);
                             m_dlgProgress.Text = string.Format("{0}\r\n{1}/{2} ページ目を保存中です。{3}\r\n最後のページを保存すると自動的に終了します。", _strMsg, i + 1, _intLoopCnt, _TimeInfo);
 
-                        })));
+                        }));
                     }
 
                     // The document is compressed and saved only after the loop, and only when a

@@ -290,45 +290,45 @@ namespace Intercom.SuperPrint
 						StringBuilder sb = new StringBuilder();
 						string strAppendSelectedIsIS3EnabledAndIsNetworkPrinter = null;
 						#region PrIS3Library.EnumPrinters() を使用して、プリンタ情報を取得
-						List<PrIS3Library.PrIS3PrinterInformation_SP> prinetlist = null;
+						List<PrIS3Library.PrIS3PrinterInformation_SP> printerList = null;
 						try {
 							SuperPrintViewerCommon.OutEventLogMessage("d Debug Trace : PrIS3Library.EnumPrinters() Take 1 - start");
 						} catch { }
-						prinetlist = PrIS3Library.EnumPrinters_SP();
+						printerList = PrIS3Library.EnumPrinters_SP();
 						try {
 							sb.Append("d Debug Trace : PrIS3Library.EnumPrinters() Take 1\r\n\r\n");
 						} catch { }
-						for (int i = 0; i < prinetlist.Count; i++) {
-							string strPrinterName = prinetlist[i].PrinterName;
+						for (int i = 0; i < printerList.Count; i++) {
+							string strPrinterName = printerList[i].PrinterName;
 							ImageBrush brsPrinterIcon = null;
 
 							// When printer ability display is off, every printer gets a local
 							// icon, even a network one.
 							if (bolEnablePrinterAbility) {
-								if (prinetlist[i].IsNetworkPrinter) {
-									brsPrinterIcon = (prinetlist[i].IsIS3Applicable) ?
+								if (printerList[i].IsNetworkPrinter) {
+									brsPrinterIcon = (printerList[i].IsIS3Applicable) ?
 										brsNetworkPrinterInkYesImage : brsNetworkPrinterInkNoImage;
 								} else {
-									brsPrinterIcon = (prinetlist[i].IsIS3Applicable) ?
+									brsPrinterIcon = (printerList[i].IsIS3Applicable) ?
 										brsLocalPrinterInkYesImage : brsLocalPrinterInkNoImage;
 								}
 							} else {
-								brsPrinterIcon = (prinetlist[i].IsIS3Applicable) ?
+								brsPrinterIcon = (printerList[i].IsIS3Applicable) ?
 										brsLocalPrinterInkYesImage : brsLocalPrinterInkNoImage;
 							}
 							clcPrinters.Add(new PrPrinterListItem()
 							{
 								PrinterIcon = brsPrinterIcon,
 								PrinterPrinterName = strPrinterName,
-								IsIS3Applicable = prinetlist[i].IsIS3Applicable,
-								IsNetworkPrinter = prinetlist[i].IsNetworkPrinter
+								IsIS3Applicable = printerList[i].IsIS3Applicable,
+								IsNetworkPrinter = printerList[i].IsNetworkPrinter
 							});
 							try {
-								sb.Append(string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, prinetlist[i].IsIS3Enabled, prinetlist[i].IsNetworkPrinter));
+								sb.Append(string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, printerList[i].IsIS3Enabled, printerList[i].IsNetworkPrinter));
 							} catch { }
 							try {
 								if (m_strBeforeSelectedPrinterName == strPrinterName) {
-									strAppendSelectedIsIS3EnabledAndIsNetworkPrinter = string.Format("\r\n\r\nSelectedPrinter:\r\n" + string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, prinetlist[i].IsIS3Enabled, prinetlist[i].IsNetworkPrinter));
+									strAppendSelectedIsIS3EnabledAndIsNetworkPrinter = string.Format("\r\n\r\nSelectedPrinter:\r\n" + string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, printerList[i].IsIS3Enabled, printerList[i].IsNetworkPrinter));
 								}
 							} catch { }
 						}
@@ -353,17 +353,17 @@ namespace Intercom.SuperPrint
 							try {
 								sb.Append("d Debug Trace : PrIS3Library.EnumPrinters() - Take 2 (Only since Vista)\r\n\r\n");
 							} catch { }
-							prinetlist = PrIS3Library.EnumPrinters_SP();
-							for (int i = 0; i < prinetlist.Count; i++) {
-								string strPrinterName = prinetlist[i].PrinterName;
+							printerList = PrIS3Library.EnumPrinters_SP();
+							for (int i = 0; i < printerList.Count; i++) {
+								string strPrinterName = printerList[i].PrinterName;
 								// Take 2 icons always use the ink-yes images, whatever
 								// IsIS3Applicable says.
 								PrPrinterListItem plil = new PrPrinterListItem()
 								{
-									PrinterIcon = ((prinetlist[i].IsNetworkPrinter) ? brsNetworkPrinterInkYesImage : brsLocalPrinterInkYesImage),
+									PrinterIcon = ((printerList[i].IsNetworkPrinter) ? brsNetworkPrinterInkYesImage : brsLocalPrinterInkYesImage),
 									PrinterPrinterName = strPrinterName,
-									IsIS3Applicable = prinetlist[i].IsIS3Applicable,
-									IsNetworkPrinter = prinetlist[i].IsNetworkPrinter
+									IsIS3Applicable = printerList[i].IsIS3Applicable,
+									IsNetworkPrinter = printerList[i].IsNetworkPrinter
 								};
 
 								// Collect all the printers the second time check.
@@ -373,18 +373,18 @@ namespace Intercom.SuperPrint
 								// Check whether use PrIS3Library.EnumPrinters() - Take 2
 								if (!bolUsePrIS3LibraryEnumPrintersTake2) {
 									#region for each - Check whether use PrIS3Library.EnumPrinters() - Take 2
-									PrPrinterListItem plilDeltail = null;
+									PrPrinterListItem plilTake1 = null;
 									try {
 										foreach (PrPrinterListItem plilClcPrinters in clcPrinters) {
 											if (plilClcPrinters.PrinterPrinterName == plil.PrinterPrinterName) {
-												plilDeltail = plilClcPrinters;
+												plilTake1 = plilClcPrinters;
 												break;
 											}
 										}
 									} catch { }
-									if (plilDeltail != null) {
-										if (plilDeltail.IsNetworkPrinter != plil.IsNetworkPrinter ||
-											plilDeltail.IsIS3Applicable != plil.IsIS3Applicable) {
+									if (plilTake1 != null) {
+										if (plilTake1.IsNetworkPrinter != plil.IsNetworkPrinter ||
+											plilTake1.IsIS3Applicable != plil.IsIS3Applicable) {
 											bolUsePrIS3LibraryEnumPrintersTake2 = true;
 										}
 									}
@@ -392,11 +392,11 @@ namespace Intercom.SuperPrint
 								}
 								#endregion
 								try {
-									sb.Append(string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, prinetlist[i].IsIS3Enabled, prinetlist[i].IsNetworkPrinter));
+									sb.Append(string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, printerList[i].IsIS3Enabled, printerList[i].IsNetworkPrinter));
 								} catch { }
 								try {
 									if (m_strBeforeSelectedPrinterName == strPrinterName) {
-										strAppendSelectedIsIS3EnabledAndIsNetworkPrinter = string.Format("\r\n\r\nSelectedPrinter:\r\n" + string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, prinetlist[i].IsIS3Enabled, prinetlist[i].IsNetworkPrinter));
+										strAppendSelectedIsIS3EnabledAndIsNetworkPrinter = string.Format("\r\n\r\nSelectedPrinter:\r\n" + string.Format("[{0}] : IsIS3Enabled={1}, IsNetrowkPrinter={2}\r\n", strPrinterName, printerList[i].IsIS3Enabled, printerList[i].IsNetworkPrinter));
 									}
 								} catch { }
 							}

@@ -485,9 +485,9 @@ namespace Intercom.SuperPrint
                         // reports as applicable. Other printers get just the file save.
                         if (PrIS3Library.IsIS3Applicable(_strPrinterName))
                         {
-                            PrIS3Library.SetEnablePrinter("SETTINGS\\TEMPORARY", SaveEnabled);
-                            PrIS3Library.SetEconomizeRate("SETTINGS\\TEMPORARY", SaveRate);
-                            PrIS3Library.SetSavingMethod("SETTINGS\\TEMPORARY", SavingMethod);
+                            PrIS3Library.SetEnablePrinter(PrIS3Library.ISCI_SETTINGS_TEMPORARY, SaveEnabled);
+                            PrIS3Library.SetEconomizeRate(PrIS3Library.ISCI_SETTINGS_TEMPORARY, SaveRate);
+                            PrIS3Library.SetSavingMethod(PrIS3Library.ISCI_SETTINGS_TEMPORARY, SavingMethod);
                         }
                     }
                     catch (Exception e)
@@ -594,9 +594,6 @@ namespace Intercom.SuperPrint
             // This tracks whether the semaphore was already released on the close path, so the
             // finally block releases it exactly once.
             bool _bolIsReleasedSem = false;
-            Action actAction_1 = null;
-            Action actAction_2 = null;
-            Action actAction_3 = null;
             try
             {
                 bool _saveSettings = false;
@@ -708,18 +705,18 @@ namespace Intercom.SuperPrint
                         // second time.
                         m_semPrintControlDataSync.Release();
                         _bolIsReleasedSem = true;
-                        this.Dispatcher.Invoke(actAction_1 ?? (actAction_1 = new Action(() =>
+                        this.Dispatcher.Invoke(new Action(() =>
                         {
                             try
                             {
                                 Close();
                             }
                             catch { }
-                        })), null);
+                        }), null);
                     }
                     else
                     {
-                        this.Dispatcher.Invoke(actAction_2 ?? (actAction_2 = new Action(() =>
+                        this.Dispatcher.Invoke(new Action(() =>
                         {
                             try
                             {
@@ -769,7 +766,7 @@ namespace Intercom.SuperPrint
                             {
                                 m_bolResumeDrawing = true;
                             }
-                        })), null);
+                        }), null);
                         if (_e != null)
                         {
                             throw _e;
@@ -809,7 +806,7 @@ namespace Intercom.SuperPrint
                     // Runs on every path: it closes the dialog, re-enables the window, restores
                     // the cursor and releases the semaphore if the close path did not already do
                     // so.
-                    this.Dispatcher.Invoke(actAction_3 ?? (actAction_3 = new Action(() =>
+                    this.Dispatcher.Invoke(new Action(() =>
                     {
                         try
                         {
@@ -830,7 +827,7 @@ namespace Intercom.SuperPrint
                             }
                         }
                         catch { }
-                    })), null);
+                    }), null);
                 }
                 catch { }
             }
@@ -844,7 +841,6 @@ namespace Intercom.SuperPrint
         /// </summary>
         private PrPrintControlData GetPrintControlData(bool _bolNeedHeaderFooter_Watermark, bool _bolNeedSealRect, bool _bolNeedHardMargin, bool _bolNeedEmf)
         {
-            Action actAction = null;
             PrCommon.OutputDebugStackTrace("印刷データ作成開始");
             Exception _err = null;
             // This is computed once and used to decide, for every UI read below, whether to run
@@ -908,10 +904,10 @@ namespace Intercom.SuperPrint
                 }
                 else
                 {
-                    this.Dispatcher.Invoke(actAction ?? (actAction = new Action(() =>
+                    this.Dispatcher.Invoke(new Action(() =>
                     {
                         _data.DuplexFlag = _data.UserPrinterSetting.DuplexFlag = true;
-                    })));
+                    }));
                 }
             }
             else
@@ -955,7 +951,7 @@ namespace Intercom.SuperPrint
                     for (int i = 0; i < _colThumbnails.Count; i++)
                     {
                         PrPrintControlEmfFile _emf = null;
-                        actAction = new Action(() =>
+                        Action actAction = new Action(() =>
                         {
                             try
                             {

@@ -41,15 +41,12 @@ namespace Intercom.SuperPrint {
 		/// matches.
 		/// </summary>
 		public bool IsProcessedID(string _id) {
-			bool result;
 			foreach (string text in this.ProcessedList) {
 				if (text == _id) {
-					result = true;
-					return result;
+					return true;
 				}
 			}
-			result = false;
-			return result;
+			return false;
 		}
 		public PrProcessedList() {
 			this.ProcessedList = new List<string>();

@@ -422,7 +422,7 @@ namespace Intercom.SuperPrint
             {
                 try
                 {
-                    if (PrPrinterMonitor.GetPrinterQueue("用紙削減印刷（Print Expert）") != 0)
+                    if (PrPrinterMonitor.GetPrinterQueue(PrDefine.PRINTERDRIVERNAME) != 0)
                     {
                         m_WaitDlgtimeoutSec = 300;
                     }
