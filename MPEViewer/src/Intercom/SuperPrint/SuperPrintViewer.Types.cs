@@ -41,8 +41,8 @@ namespace Intercom.SuperPrint {
 		/// matches.
 		/// </summary>
 		public bool IsProcessedID(string _id) {
-			foreach (string text in this.ProcessedList) {
-				if (text == _id) {
+			foreach (string processedId in this.ProcessedList) {
+				if (processedId == _id) {
 					return true;
 				}
 			}
