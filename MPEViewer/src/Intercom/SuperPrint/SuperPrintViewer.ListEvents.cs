@@ -1061,14 +1061,14 @@ namespace Intercom.SuperPrint
             {
                 this.SetCursor(Cursors.Wait);
 
-                int circumtion = 100;
+                int intZoomValue = 100;
                 // An empty box is treated as the previous zoom value, so clearing the text neither
                 // changes the zoom nor reverts the text.
                 string value = txtZoom.Text != "" ? txtZoom.Text : m_intBeforeZoomValue.ToString();
 
                 // Text that does not parse as an int is replaced with the last accepted value.
                 // This assignment raises TextChanged again, with text that parses.
-                if (!int.TryParse(value, out circumtion)) //半角数字か。(数字以外は変更しない。)
+                if (!int.TryParse(value, out intZoomValue)) //半角数字か。(数字以外は変更しない。)
                 {
                     txtZoom.Text = m_intBeforeZoomValue.ToString();
                 }
@@ -1076,7 +1076,7 @@ namespace Intercom.SuperPrint
                 {
                     // The value is only recorded here. The zoom is applied on Return in
                     // txtZoom_KeyDown.
-                    m_intBeforeZoomValue = circumtion;
+                    m_intBeforeZoomValue = intZoomValue;
                 }
             }
             catch (Exception ex)

@@ -467,9 +467,9 @@ namespace Intercom.SuperPrint
             try
             {
                 SetCursor(Cursors.Wait);
-                using (PrDuplexPrintSettingForm frmFrom = new PrDuplexPrintSettingForm(m_spePrinterSettings))
+                using (PrDuplexPrintSettingForm frmDuplexSetting = new PrDuplexPrintSettingForm(m_spePrinterSettings))
                 {
-                    frmFrom.ShowDialog();
+                    frmDuplexSetting.ShowDialog();
                 }
             }
             catch(Exception _exp)

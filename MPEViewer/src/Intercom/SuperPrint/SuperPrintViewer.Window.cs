@@ -1064,15 +1064,15 @@ namespace Intercom.SuperPrint
                     Landscape = false;
 
                     // プレビュー縮小データの解放
-                    PrThumbnailListItemCollection pstrListPreview = lstThumbnail.DataContext as PrThumbnailListItemCollection;
-                    if (pstrListPreview != null)
+                    PrThumbnailListItemCollection colThumbnails = lstThumbnail.DataContext as PrThumbnailListItemCollection;
+                    if (colThumbnails != null)
                     {
                         // This locks on the collection type, matching other code that guards the
                         // thumbnail list.
                         lock (typeof(PrThumbnailListItemCollection))
                         {
                             SuperPrintViewerCommon.OutEventLogMessage("d lock (typeof(PrThumbnailListItemCollection)) : Window_Closing()");
-                            pstrListPreview.Clear();
+                            colThumbnails.Clear();
                         }
                     }
 
@@ -1227,8 +1227,8 @@ namespace Intercom.SuperPrint
                     return;
                 }
 
-                var pstrListDoValid = listDrv.Where(_item => _item.EmfFile.IsPrint);
-                if (pstrListDoValid.Count() == 0)
+                var validItems = listDrv.Where(_item => _item.EmfFile.IsPrint);
+                if (validItems.Count() == 0)
                 {
                     System.Windows.MessageBox.Show(this, "有効なデータが存在しないため、画像ファイルに保存することができません。\r\n1 件以上のデータを有効にしてから保存してください。", "Print Expert - 保存",
                                                   System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
